@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using rPlanControl.dal.Entities;
 using Microsoft.Extensions.Configuration;
 using System.Data;
-using rPlanControl.dal.Common;
 
 namespace rPlanControl.dal.ManagersDAO
 {

@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using MySqlX.XDevAPI.Relational;
-using rplancontrol.dal;
 using rPlanControl.dal.Entities;
 using rPlanControl.dal.Models;
 using System;
