@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
+using rPlanControl.dal.Entities;
+using rPlanControl.dal.ManagersDAO;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +42,33 @@ namespace rPlanControl.dal.Tests
                 command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
             command.ExecuteNonQuery();
             return (int)command.LastInsertedId;
+        }
+
+        protected static SubContractor NewContractor(string name, ContractorType type = ContractorType.Company, string email = null)
+        {
+            var contractor = new SubContractor { Name = name, Abbreviation = name.Substring(0, 3).ToUpper(), SubContractorType = (int)type, Email = email };
+            new ContractistesDAO(Config).SubContractorEdit(contractor);
+            return contractor;
+        }
+
+        protected static Worker NewWorker(int contractorId, string names, string dni = null, WorkerType type = WorkerType.Salaried)
+        {
+            var worker = new Worker { Names = names, Surnames = "Soler", Dninumber = dni, SubContractorId = contractorId, WorkerType = (int)type };
+            new WorkerDAO(Config).SaveWorker(worker);
+            return worker;
+        }
+
+        protected static Work NewWork(string code, DateTime? start = null, DateTime? end = null)
+        {
+            var work = new Work { Code = code, Alias = "Obra " + code, Abbreviation = code, DisplayName = code, StartDate = start, EndDate = end };
+            new WorkDAO(Config).SaveWork(work);
+            return work;
+        }
+
+        /// <summary>Links the contractor, and with it its workers, to the work.</summary>
+        protected static void Link(int workId, int contractorId, int? parentId = null)
+        {
+            new WorkDAO(Config).SaveWorkContractor(new WorkContractor { WorkId = workId, ContractorId = contractorId, ParentId = parentId, isactive = true });
         }
 
         protected static object Scalar(string sql, params object[] values)

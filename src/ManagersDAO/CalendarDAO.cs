@@ -71,19 +71,19 @@ namespace rPlanControl.dal.ManagersDAO
 
 
         /// <summary>
-        /// The list walked below is created empty and never filled, so this always returns an empty
-        /// list whatever id is passed.
+        /// Gathers the holidays of the calendar and of each calendar in its parent chain.
         /// </summary>
         public List<CalendarHoliday> GetCalenderHolidays(int? id = 0)
         {
             try
             {
-                var CalendarList = new List<Calendar>();
+                var CalendarList = GetCalenderWithParent(id);
 
                 var HoliList = new List<CalendarHoliday>();
 
                 foreach (var Cal in CalendarList)
                 {
+                    db.Entry(Cal).Collection(c => c.CalendarHoliday).Load();
                     foreach (var holi in Cal.CalendarHoliday)
                     {
                         HoliList.Add(holi);

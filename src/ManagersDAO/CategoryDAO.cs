@@ -80,7 +80,7 @@ namespace rPlanControl.dal.ManagersDAO
                 bool hasCategory = false;
                 // The CONCAT patterns need the commas on both sides, so id 1 does not match an
                 // entry of 12 or 21.
-                string query = "SELECT * FROM syvinor.dayworkworker where Categories like CONCAT('%,', @id, ',%') or Categories like @id or Categories like CONCAT('%,', @id) ; ";
+                string query = "SELECT * FROM syvinor.dayworkworker where Categories like CONCAT('%,', @id, ',%') or Categories like @id or Categories like CONCAT('%,', @id) or Categories like CONCAT(@id, ',%') ; ";
                 var connection = db.Database.GetDbConnection();
                 // The context's own connection is opened and closed by hand; the reader is never
                 // explicitly closed before Close.

@@ -72,10 +72,10 @@ namespace rPlanControl.dal.ManagersDAO
             try
             {
                 bool exists = false;
-                // Machines holds a comma-separated id list; the three patterns catch the id in the
-                // middle, as the whole value, or at the end. For id 5: ",5," in "3,5,8", "5"
-                // alone, or ",5" in "3,5".
-                string SQL = $"SELECT * FROM syvinor.dayworkworker where Machines like '%,{Id},%' or Machines like '{Id}' or Machines like '%,{Id}' ; ";
+                // Machines holds a comma-separated id list; the four patterns catch the id in the
+                // middle, as the whole value, at the end or at the start. For id 5: ",5," in
+                // "3,5,8", "5" alone, ",5" in "3,5", or "5," in "5,8,".
+                string SQL = $"SELECT * FROM syvinor.dayworkworker where Machines like '%,{Id},%' or Machines like '{Id}' or Machines like '%,{Id}' or Machines like '{Id},%' ; ";
                 var cmd = db.Database.GetDbConnection();
                 cmd.Open();
                 using (var command = cmd.CreateCommand())

@@ -124,7 +124,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                return new List<User>();
+                return GetAll();
             }
             catch (Exception ex)
             {
@@ -154,7 +154,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                return db.Database.ExecuteSqlRaw("UPDATE [User] SET IsLocked = 1 WHERE Code={0}", codigo ?? string.Empty) > 0;
+                return db.Database.ExecuteSqlRaw("UPDATE user SET IsLocked = 1 WHERE Code={0}", codigo ?? string.Empty) > 0;
             }
             catch (Exception)
             {
@@ -166,7 +166,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                return db.Database.ExecuteSqlRaw("UPDATE [User] SET IsLocked = 0 WHERE Code = {0}", codigo ?? string.Empty) > 0;
+                return db.Database.ExecuteSqlRaw("UPDATE user SET IsLocked = 0 WHERE Code = {0}", codigo ?? string.Empty) > 0;
             }
             catch (Exception)
             {
