@@ -453,6 +453,8 @@ namespace rPlanControl.dal.ManagersDAO
             try
             {
                 var categoria = db.WorkWorker.Where(m => m.WorkerId == w.WorkerId).Where(m => m.WorkId == w.WorkId).SingleOrDefault();
+                categoria.CategoryId = w.CategoryId;
+                categoria.CategoryName = w.CategoryName;
                 return db.SaveChanges() > 0 ? true : false;
             }
             catch (Exception e)
@@ -775,7 +777,7 @@ namespace rPlanControl.dal.ManagersDAO
                 var lista = new List<SiteContractor>();
                 // The date is formatted as yyyy-MM-dd so MySQL compares it as a plain date.
                 var query = string.Format("SELECT wc.ContractorId, s.Name, IFNULL(dwc.Status, 0) AS Status, dwc.ContractorId AS PlannedContractor FROM syvinor.workcontractor wc\r\n" +
-                                            "LEFT JOIN dayworkcontractor dwc ON wc.ContractorId = dwc.ContractorId && dwc.PlanDate = '{0}'\r\n" +
+                                            "LEFT JOIN dayworkcontractor dwc ON wc.ContractorId = dwc.ContractorId && dwc.PlanDate = '{0}' AND dwc.WorkId = {1}\r\n" +
                                             "INNER JOIN subcontractor s ON wc.ContractorId = s.SubContractorId\r\n" +
                                             "WHERE wc.WorkId = {1}",d.ToString("yyyy-MM-dd"), workid);
                 var connection = db.Database.GetDbConnection();
