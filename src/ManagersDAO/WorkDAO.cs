@@ -513,7 +513,8 @@ namespace rPlanControl.dal.ManagersDAO
             try
             {
                 var workers = (from w in db.Worker where w.SubContractorId == dwc.ContractorId select w.WorkerId);
-                var deleteRows = (from w in db.DayWorkWorker where w.PlanDate == dwc.PlanDate && workers.Contains(w.WorkerId) select w);
+                var workworkers = (from w in db.WorkWorker where w.WorkId == dwc.WorkId && workers.Contains(w.WorkerId.Value) select w.WorkWorkerId);
+                var deleteRows = (from w in db.DayWorkWorker where w.PlanDate == dwc.PlanDate && workworkers.Contains(w.WorkWorkerId.Value) select w);
                 db.DayWorkWorker.RemoveRange(deleteRows);
                 DayWorkContractor result = db.DayWorkContractor.Where(m => m.PlanDate == dwc.PlanDate && m.ContractorId == dwc.ContractorId && m.WorkId == dwc.WorkId).FirstOrDefault();
                 int save = 0;
@@ -773,7 +774,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                return false;
+                return CheckDatePlan(workId, start, end);
             }
             catch (Exception ex)
             {
@@ -810,15 +811,14 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     if (cont == 0)
                     {
-                        DayWorkContractor dwc = new DayWorkContractor();
-                        dwc.PlanDate = dayPlan.PlanDate;
-                        dwc.WorkId = dayPlan.WorkId;
-                        dwc.Status = 1;
-
                         foreach (WorkContractor wc in db.WorkContractor.Where(m => m.WorkId == dayPlan.WorkId && m.isactive).ToList())
                         {
                             if (wc.ContractorId.HasValue)
                             {
+                                DayWorkContractor dwc = new DayWorkContractor();
+                                dwc.PlanDate = dayPlan.PlanDate;
+                                dwc.WorkId = dayPlan.WorkId;
+                                dwc.Status = 1;
                                 dwc.ContractorId = wc.ContractorId.Value;
                                 try
                                 {
@@ -1093,7 +1093,7 @@ namespace rPlanControl.dal.ManagersDAO
                             Abbreviation = res["Abbreviation"].ToString(),
                             Alias = res["Alias"].ToString(),
                             Code = res["Code"].ToString(),
-                            Status = int.Parse(res["Status"].ToString()),
+                            Status = !string.IsNullOrEmpty(res["Status"].ToString()) ? int.Parse(res["Status"].ToString()) : 0,
                             DisplayName = res["DisplayName"].ToString()
                         };
                         result.Add(work);
@@ -1128,9 +1128,8 @@ namespace rPlanControl.dal.ManagersDAO
                     today = today.AddDays(excount);
                     while (res.Read())
                     {
-                        DateTime end = Convert.ToDateTime(res["EndDate"]);
                         DateTime exp = Convert.ToDateTime(res["Expiration"]);
-                        int status = int.Parse(res["Status"].ToString());
+                        int status = !string.IsNullOrEmpty(res["Status"].ToString()) ? int.Parse(res["Status"].ToString()) : 0;
                         if (exp < DateTime.Today )
                         {
                             status = 0;
