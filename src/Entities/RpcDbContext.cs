@@ -70,8 +70,8 @@ namespace rPlanControl.dal.Entities
                 .HasPrincipalKey(m => new { m.WorkId, m.WorkerId })
                 .OnDelete(DeleteBehavior.NoAction);
 
-            modelBuilder.Entity<SubContractorDocument>().Property(m => m.active).HasDefaultValue(true);
-            modelBuilder.Entity<WorkerDocument>().Property(m => m.active).HasDefaultValue(true);
+            modelBuilder.Entity<SubContractorDocument>().Property(m => m.active).HasDefaultValueSql("1");
+            modelBuilder.Entity<WorkerDocument>().Property(m => m.active).HasDefaultValueSql("1");
 
             modelBuilder.Entity<DayWorkWorker>().Property(m => m.PlanDate).HasColumnType("date");
             modelBuilder.Entity<DayWorkContractor>().Property(m => m.PlanDate).HasColumnType("date");

@@ -772,7 +772,7 @@ namespace rPlanControl.dal.ManagersDAO
                 }
                 else if (dt.NeverExpired != null)
                 {
-                    updateQuery.NeverExpired = dt.Expired;
+                    updateQuery.NeverExpired = dt.NeverExpired;
                 }
                 else if (dt.Subcontractor != null)
                 {
@@ -937,7 +937,7 @@ namespace rPlanControl.dal.ManagersDAO
                                     Freelancer = (result[19] != DBNull.Value) ? int.Parse(result[19].ToString()) : (int?)null,
                                     ContractorApproved = (result[20] != DBNull.Value)? int.Parse(result[20].ToString()): (int?)null,
                                     ContractorRole = (result[21] != DBNull.Value)? int.Parse(result[21].ToString()) : (int?)null,
-                                    active = result[22] != DBNull.Value && int.Parse(result[21].ToString()) > 0,
+                                    active = result[22] != DBNull.Value && Convert.ToBoolean(result[22]),
                                 };
                             }
                             catch (Exception)
