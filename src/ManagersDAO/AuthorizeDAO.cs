@@ -136,7 +136,7 @@ namespace rPlanControl.dal.ManagersDAO
             int aux = 0;
             // The overall result is the minimum over the contractor and all its parents. It stops
             // at the first 0, because nothing can go lower.
-            foreach (var cId in ContractorHierarchy(contractorId))
+            foreach (var cId in ContractorHierarchy(contractorId, workId))
             {
                 aux = Authorize(cId, AppEnums.AuthorizeType.ContractorWorkAuth, workId);
                 auth = aux < auth ? aux : auth;
@@ -189,7 +189,7 @@ namespace rPlanControl.dal.ManagersDAO
             try
             {
                 int auth = 2;
-                foreach (var id in ContractorHierarchy(cid))
+                foreach (var id in ContractorHierarchy(cid, workId))
                 {
                     int aux = Authorize(id, AppEnums.AuthorizeType.ContractorPayAuth, workId);
                     auth = aux < auth ? aux : auth;

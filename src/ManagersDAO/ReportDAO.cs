@@ -1089,7 +1089,7 @@ namespace rPlanControl.dal.ManagersDAO
                                                inner join subcontractor s on dwc.ContractorId = s.SubContractorId                                           
                                                inner join work w on dwc.WorkId = w.WorkId
                                                where plandate between @st and @end && dwc.ContractorId <> {id}
-                                               order by SubContractorId, PlanDate;";
+                                               order by s.SubContractorId, PlanDate;";
 
                 using (var command = db.Database.GetDbConnection())
                 {
