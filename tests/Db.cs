@@ -33,15 +33,19 @@ namespace rPlanControl.dal.Tests
         }
 
         /// <summary>Runs SQL with the values as parameters @p0, @p1, ...; returns the last insert id.</summary>
-        protected static int Exec(string sql, params object[] values)
+        protected static int Exec(string sql, params object[] values) =>
+            Run(sql, values, command => { command.ExecuteNonQuery(); return (int)command.LastInsertedId; });
+
+        protected static object Scalar(string sql, params object[] values) => Run(sql, values, command => command.ExecuteScalar());
+
+        static T Run<T>(string sql, object[] values, Func<MySqlCommand, T> run)
         {
             using var connection = new MySqlConnection(Config.GetConnectionString("URLDbConnection"));
             connection.Open();
             using var command = new MySqlCommand(sql, connection);
             for (int i = 0; i < values.Length; i++)
                 command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
-            command.ExecuteNonQuery();
-            return (int)command.LastInsertedId;
+            return run(command);
         }
 
         protected static SubContractor NewContractor(string name, ContractorType type = ContractorType.Company, string email = null)
@@ -71,14 +75,10 @@ namespace rPlanControl.dal.Tests
             new WorkDAO(Config).SaveWorkContractor(new WorkContractor { WorkId = workId, ContractorId = contractorId, ParentId = parentId, isactive = true });
         }
 
-        protected static object Scalar(string sql, params object[] values)
+        protected static DocumentType SaveType(DocumentType type)
         {
-            using var connection = new MySqlConnection(Config.GetConnectionString("URLDbConnection"));
-            connection.Open();
-            using var command = new MySqlCommand(sql, connection);
-            for (int i = 0; i < values.Length; i++)
-                command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
-            return command.ExecuteScalar();
+            new DocumentDAO(Config).DocumentTypeSave(type);
+            return type;
         }
     }
 }

@@ -10,12 +10,6 @@ namespace rPlanControl.dal.Tests
     /// <summary>Jobs 23 to 28: document types, contractor and worker documents, security review, expiry.</summary>
     public class DocumentsTests : DbTest
     {
-        static DocumentType SaveType(DocumentType type)
-        {
-            new DocumentDAO(Config).DocumentTypeSave(type);
-            return type;
-        }
-
         static DocumentType CompanyType(string abbreviation, int general = 1) =>
             SaveType(new DocumentType { Name = "Doc " + abbreviation, Abreviation = abbreviation, Company = 1, General = general, Specific = 1 - general, AuthWork = 1, AuthPay = 1, NeverExpired = 0 });
 

@@ -12,12 +12,6 @@ namespace rPlanControl.dal.Tests
     {
         static readonly DateTime Monday = new DateTime(2027, 3, 1);
 
-        static DocumentType SaveType(DocumentType type)
-        {
-            new DocumentDAO(Config).DocumentTypeSave(type);
-            return type;
-        }
-
         static void ContractorDocument(int contractorId, int workId, int typeId, DateTime expiry) =>
             new DocumentDAO(Config).MarkContractorDocument(contractorId, workId, typeId, 1, expiry.ToString("dd/MM/yyyy"), 0, 0, 1, 0, 1);
 
