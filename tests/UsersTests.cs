@@ -261,7 +261,7 @@ namespace rPlanControl.dal.Tests
             Assert.NotNull(dao.GetNoteByKeyType(7, 1));
             Assert.Null(dao.GetNoteByKeyType(7, 2));
 
-            int day = Exec("INSERT INTO dayworkworker (WorkId, PlanDate, WorkWorkerId, WorkerNote) VALUES (1, '2027-01-04', 12, 'Llega tarde')");
+            Exec("INSERT INTO dayworkworker (WorkId, PlanDate, WorkWorkerId, WorkerNote) VALUES (1, '2027-01-04', 12, 'Llega tarde')");
             Assert.Equal("Llega tarde", dao.GetNoteByKeyTypeDate(12, new DateTime(2027, 1, 4)));
         }
 

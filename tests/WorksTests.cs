@@ -301,7 +301,7 @@ namespace rPlanControl.dal.Tests
         [Fact]
         public void MobileLoginListsThePlannedDaysAndTheirSites()
         {
-            int mobileRole = Exec("INSERT INTO userrole (RoleId, Description) VALUES (2, 'Movil')");
+            Exec("INSERT INTO userrole (RoleId, Description) VALUES (2, 'Movil')");
             new UsuarioDAO(Config).SaveUsuario(new User { Code = "movil", Password = "pin", RoleId = 2 });
             var open = new Work { Code = "B2", Alias = "Sin fin", Abbreviation = "SF" };
             new WorkDAO(Config).SaveWork(open);
