@@ -157,8 +157,8 @@ namespace rPlanControl.dal.Tests
         [Fact]
         public void DailyNotesReportNestsNotesByDateWorkAndContractor()
         {
-            var (work, _, _, _, _, joan) = Week();
             Exec("INSERT INTO subcontractor (SubContractorId, Name, Abbreviation, Owner) VALUES (52, 'Syvinor', 'SYV', 1)");
+            var (work, _, _, _, _, joan) = Week();
             var own = NewWorker(52, "Rosa");
             Link(work.WorkId, 52);
             int link = new WorkerDAO(Config).WorkWorkerExist(work.WorkId, own.WorkerId);
