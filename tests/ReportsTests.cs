@@ -176,6 +176,8 @@ namespace rPlanControl.dal.Tests
         [Fact]
         public void AuthorisationReportsCountWorkersByStatus()
         {
+            // GetWorkersAuthorizationReportNew takes a single WorkId only above 1; on a new database the first work is 1.
+            Exec("ALTER TABLE work AUTO_INCREMENT = 2");
             var (work, anna, bosc, marta, pau, joan) = Week();
             var dni = SaveType(new DocumentType { Name = "DNI", Abreviation = "DNI", Worker = 1, AuthWork = 1 });
             WorkerDocument(marta.WorkerId, work.WorkId, dni.DocumentTypeId, DateTime.Today.AddYears(1));
