@@ -1,7 +1,7 @@
 -- Schema of the back office database. Apply with: mariadb < src/schema.sql
 -- It can be applied again to a server that already has it. The relationships live in the EF model
 -- (src/Entities/RpcDbContext.cs): there are no foreign-key constraints.
-CREATE DATABASE IF NOT EXISTS syvinor;
+CREATE DATABASE IF NOT EXISTS syvinor CHARACTER SET utf8mb4;
 USE syvinor;
 
 CREATE TABLE IF NOT EXISTS ActionsLog (
@@ -311,10 +311,11 @@ CREATE TABLE IF NOT EXISTS WorkerDocument (
     FileName longtext NULL
 );
 
--- Each subcontractor's e-mail with each work it is actively linked to, or a NULL workid.
+-- Each subcontractor's e-mail, where it has one, with each work it is actively linked to, or a NULL workid.
 CREATE OR REPLACE VIEW contactemail AS
 SELECT s.Email AS email, s.SubContractorId AS contractorId, wc.WorkId AS workid
-FROM subcontractor s LEFT JOIN workcontractor wc ON wc.ContractorId = s.SubContractorId AND wc.isactive = 1;
+FROM subcontractor s LEFT JOIN workcontractor wc ON wc.ContractorId = s.SubContractorId AND wc.isactive = 1
+WHERE s.Email <> '';
 
 -- Stored procedures that WorkDAO and WorkerDAO CALL. Flags are returned as integers (col+0),
 -- because MySql.Data reads tinyint(1) as Boolean and the callers parse them as int.

@@ -73,7 +73,7 @@ namespace rPlanControl.dal.Tests
             var marta = NewWorker(contractor.SubContractorId, "Marta", "47111222X");
             var pau = NewWorker(contractor.SubContractorId, "Pau", "47999000Y");
             var dao = new WorkerDAO(Config);
-            Assert.True(dao.SaveWorker(new Worker { WorkerId = pau.WorkerId, Names = "Pau", Surnames = "Roca", Dninumber = "47999000Y", WorkerType = 2 }));
+            Assert.True(dao.SaveWorker(new Worker { WorkerId = pau.WorkerId, Names = "Pau", Surnames = "Popa Țurcanu", Dninumber = "47999000Y", WorkerType = 2 }));
             Assert.True(dao.EditWorkerFields(marta.WorkerId, "Surnames", "Puig"));
             Assert.False(dao.EditWorkerFields(marta.WorkerId, "Surnames`=1;--", "x"));
             Assert.True(new WorkerDAO(Config).WorkerFotoSave(new Worker { WorkerId = marta.WorkerId, FrontPhotoName = "f.jpg", BackPhotoName = "b.jpg" }));
@@ -83,7 +83,7 @@ namespace rPlanControl.dal.Tests
             var read = dao.GetWorkerById(marta.WorkerId);
             Assert.Equal(("Puig", "f.jpg", (string)null), (read.Surnames, read.FrontPhotoName, read.BackPhotoName));
             Assert.Equal(2, dao.GetWorkerById(pau.WorkerId).WorkerType);
-            Assert.Equal(new[] { "Puig", "Roca" }, dao.GetWorkersBySubContractorId(contractor.SubContractorId).Select(w => w.Surnames));
+            Assert.Equal(new[] { "Popa Țurcanu", "Puig" }, dao.GetWorkersBySubContractorId(contractor.SubContractorId).Select(w => w.Surnames));
             Assert.Equal("Pau", dao.GetWorkersBySubContractorWorkerId(contractor.SubContractorId, pau.WorkerId).Single().Names);
             Assert.Equal(contractor.SubContractorId, dao.GetSubcontractorIdOfWorker(pau.WorkerId));
             Assert.Equal(0, dao.GetSubcontractorIdOfWorker(-1));

@@ -328,6 +328,7 @@ namespace rPlanControl.dal.Tests
             var two = NewWork("OB2");
             Link(one.WorkId, contractor.SubContractorId);
             Link(two.WorkId, contractor.SubContractorId);
+            Link(one.WorkId, NewContractor("Obras Sin Correo").SubContractorId);
             var dao = new WorkDAO(Config);
 
             Assert.Equal(new[] { "norte@obra.test", "norte@obra.test" }, dao.GetInformEmailList(contractor.SubContractorId, 0));
