@@ -26,7 +26,8 @@ namespace rPlanControl.dal.Tests
             Assert.True(dao.AddUserEmail("obra2@syvinor.test"));
             int free = dao.GetAllEmails().Single(e => e.Email == "obra2@syvinor.test").EmailId;
 
-            new CommonDAO(Config).AssignUserEmail(free, false);
+            Assert.True(new CommonDAO(Config).AssignUserEmail(free, false));
+            Assert.False(new CommonDAO(Config).AssignUserEmail(-1, true));
 
             Assert.Equal(new[] { ("obra1@syvinor.test", true), ("obra2@syvinor.test", false) },
                 new CommonDAO(Config).GetAllEmails().Select(e => (e.Email, e.Assigned.Value)));
@@ -97,7 +98,7 @@ namespace rPlanControl.dal.Tests
             Assert.Equal(new[] { "Contratista", "Admin" }, dao.FilterEmails(new EmailFilterVM { WorkId = work.WorkId, EmailStatus = -1 }).Select(e => e.Subject));
             Assert.Equal(new[] { "Contratista", "Otra obra" }, dao.FilterEmails(new EmailFilterVM { EmailStatus = 0 }).Select(e => e.Subject));
             Assert.Equal(new[] { "Admin" }, dao.FilterEmails(new EmailFilterVM { EventType = 1, EmailStatus = -1 }).Select(e => e.Subject));
-            Assert.Equal(new[] { "Contratista" }, dao.FilterEmails(new EmailFilterVM { ContractorId = contractor.SubContractorId, DateRange = "2027/02/28 - 2027/03/31", EmailStatus = -1 }).Select(e => e.Subject));
+            Assert.Equal(new[] { "Contratista" }, dao.FilterEmails(new EmailFilterVM { ContractorId = contractor.SubContractorId, DateRange = "2027/03/01 - 2027/03/31", EmailStatus = -1 }).Select(e => e.Subject));
 
             Assert.True(new EmailDAO(Config).UpdateEmailInfo(new EmailInfo { EmailId = toContractor.EmailId, Subject = "Contratista enviado", Recipients = "norte@obra.test", Status = 1, SentDate = new DateTime(2027, 3, 1, 8, 0, 0) }));
             Assert.True(new EmailDAO(Config).UpdateEmailAttachmentInfo(toContractor.EmailId, "plan.pdf"));

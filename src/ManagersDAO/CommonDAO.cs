@@ -25,17 +25,12 @@ namespace rPlanControl.dal.ManagersDAO
             }
         }
 
-        /// <summary>
-        /// The UPDATE runs directly in the database, and SaveChanges afterwards only saves tracked
-        /// changes, so the result can be false even when the row was updated.
-        /// </summary>
         public bool AssignUserEmail(int emailid, bool assigned)
         {
             try
             {
                 string cmdUpdateEmail = "UPDATE useremail SET Assigned={0} WHERE EmailId={1}";
-                db.Database.ExecuteSqlRaw(cmdUpdateEmail, assigned, emailid);
-                return db.SaveChanges() > 0;
+                return db.Database.ExecuteSqlRaw(cmdUpdateEmail, assigned, emailid) > 0;
             }
             catch (Exception e)
             {

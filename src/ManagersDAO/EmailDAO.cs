@@ -298,13 +298,12 @@ namespace rPlanControl.dal.ManagersDAO
                     query = query.Where(e => e.ContractorId == emailFilterVM.ContractorId);
                 }
                 // DateRange is checked only for presence. The bounds come from StartDate and
-                // EndDate. Work-start filtering excludes StartDate itself, while sent-date
-                // filtering includes both ends.
+                // EndDate, and both ends are included.
                 if (!string.IsNullOrEmpty(emailFilterVM.DateRange))
                 {
                     if(emailFilterVM.DateType == 0)
                     {
-                        query = query.Where(e => e.WorkStartDate > emailFilterVM.StartDate && e.WorkStartDate <= emailFilterVM.EndDate);
+                        query = query.Where(e => e.WorkStartDate >= emailFilterVM.StartDate && e.WorkStartDate <= emailFilterVM.EndDate);
                     }else
                     {
                         query = query.Where(e => e.SentDate >= emailFilterVM.StartDate && e.SentDate <= emailFilterVM.EndDate);
