@@ -182,18 +182,21 @@ namespace rPlanControl.dal.Tests
             var dni = SaveType(new DocumentType { Name = "DNI", Abreviation = "DNI", Worker = 1, AuthWork = 1 });
             WorkerDocument(marta.WorkerId, work.WorkId, dni.DocumentTypeId, DateTime.Today.AddYears(1));
             WorkerDocument(joan.WorkerId, work.WorkId, dni.DocumentTypeId, DateTime.Today.AddDays(3));
+            // Rosa, of Anna SL like Pau and not authorised either, is on Monday without a plan.
+            new WorkDAO(Config).SaveDayPlanWorkWorkerFix(0, false, work.WorkId, 0, "2027-03-01", NewWorker(anna.SubContractorId, "Rosa").WorkerId);
+            var two = NewWork("OB2");
             var criteria = new WorkersAssistanceSearchCriteria { WorkId = work.WorkId, WorkIdsWithCommas = work.WorkId.ToString(), FromDate = Monday, ToDate = Monday.AddDays(1) };
             var dao = new ReportDAO(Config);
 
             var monday = dao.GetWorkersAuthorizationReport(criteria)["01/03/2027"];
-            Assert.Equal((1, 1, 1, 3), (monday.TotalAuthorized, monday.TotalIncidenceAuthorized, monday.TotalNonAuthorized, monday.DateByTotal));
+            Assert.Equal((1, 1, 2, 4, 2), (monday.TotalAuthorized, monday.TotalIncidenceAuthorized, monday.TotalNonAuthorized, monday.DateByTotal, monday.TotalPlanned));
             Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Status FROM workworker WHERE WorkerId = @p0", pau.WorkerId)));
 
             var summary = dao.GetWorkersAuthorizationReport2(criteria).Single();
-            Assert.Equal((2, 1, 1), (summary.totalAuthorizedCount, summary.totalIncAuthorizedCount, summary.totalNoAuthorizedCount));
-            Assert.Equal(3, summary.authList.Single(a => a.detail == "ANN").total);
-            var byWork = dao.GetWorkersAuthorizationReport2(new WorkersAssistanceSearchCriteria { WorkIds = new[] { work.WorkId }, WorkIdsWithCommas = work.WorkId.ToString(), FromDate = Monday, ToDate = Monday.AddDays(1) }).Single();
-            Assert.Equal(("OB1", 4), (byWork.authList.Single().detail, byWork.authList.Single().total));
+            Assert.Equal((2, 1, 2), (summary.totalAuthorizedCount, summary.totalIncAuthorizedCount, summary.totalNoAuthorizedCount));
+            Assert.Equal(4, summary.authList.Single(a => a.detail == "ANN").total);
+            var byWork = dao.GetWorkersAuthorizationReport2(new WorkersAssistanceSearchCriteria { WorkIds = new[] { work.WorkId, two.WorkId }, WorkIdsWithCommas = $"{work.WorkId},{two.WorkId}", FromDate = Monday, ToDate = Monday.AddDays(1) }).Single().authList.Single();
+            Assert.Equal(("OB1", 2, 1, 2, 5), (byWork.detail, byWork.authorizedCount, byWork.incAuthorizedCount, byWork.noAuthorizedCount, byWork.total));
 
             var attended = dao.GetWorkersAuthorizationReportNew(criteria).Single();
             Assert.Equal(new[] { ("ANN", 1, 0), ("BOS", 0, 1) }, attended.authList.Select(a => (a.detail, a.authorizedCount, a.incAuthorizedCount)).OrderBy(a => a.detail));

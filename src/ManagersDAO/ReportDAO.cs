@@ -530,7 +530,7 @@ namespace rPlanControl.dal.ManagersDAO
                                 }
 
                                 // Only rows with Planned equal to 1 set PlannedWorkers. A later
-                                // planned row replaces the earlier value instead of adding to it.
+                                // planned row adds to it.
                                 if (plannedVal == 1)
                                 {
                                     itemForListLocal.PlannedWorkers = plannedCountVal;                                
@@ -543,19 +543,19 @@ namespace rPlanControl.dal.ManagersDAO
                             {
                                 if (status == 0)
                                 {
-                                    itemForListLocal.NonAuthorizedWorkers = val ;
+                                    itemForListLocal.NonAuthorizedWorkers += val ;
                                 }
                                 else if (status == 1)
                                 {
-                                    itemForListLocal.IncidenceAuthorizedWorkers = val ;
+                                    itemForListLocal.IncidenceAuthorizedWorkers += val ;
                                 }
                                 else if (status == 2)
                                 {
-                                    itemForListLocal.AuthorizedWorkers = val ;
+                                    itemForListLocal.AuthorizedWorkers += val ;
                                 }
                                 if (plannedVal == 1)
                                 {
-                                    itemForListLocal.PlannedWorkers = plannedCountVal;
+                                    itemForListLocal.PlannedWorkers += plannedCountVal;
                                 }
                                 itemForListLocal.TotalCount += val;
                             }
@@ -650,9 +650,8 @@ namespace rPlanControl.dal.ManagersDAO
                 DateTime toDate = Convert.ToDateTime(searchCriteria.ToDate != null ? searchCriteria.ToDate : DateTime.Now);
 
                 // Worker ids come from every work in WorkIdsWithCommas. The status is computed
-                // against the work id passed to AuthorizeWorker in each loop, not against the
-                // row's own work.
-                string sql = $@"select distinct(w.WorkerId), w.SubContractorId, ww.WorkWorkerId FROM dayworkworker dww
+                // against the row's own work.
+                string sql = $@"select distinct(w.WorkerId), w.SubContractorId, ww.WorkWorkerId, ww.WorkId FROM dayworkworker dww
                                             inner join workworker ww on dww.WorkWorkerId=ww.WorkWorkerId
                                             inner join worker w on ww.WorkerId=w.WorkerId
                                             where dww.workid in ({ToSafeIdList(searchCriteria.WorkIdsWithCommas)}) and plandate between '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}'
@@ -674,7 +673,7 @@ namespace rPlanControl.dal.ManagersDAO
                                 var WorkerId = int.Parse(d["WorkerId"].ToString());
                                 var SubCId = int.Parse(d["SubContractorId"].ToString());
                                 var WorkWorkerId = int.Parse(d["WorkWorkerId"].ToString());
-                                var authStatus = authDAO.AuthorizeWorker(WorkerId, SubCId, searchCriteria.WorkId);
+                                var authStatus = authDAO.AuthorizeWorker(WorkerId, SubCId, int.Parse(d["WorkId"].ToString()));
 
                                 dwws.Add(new KeyValuePair<int, int>(WorkWorkerId, authStatus));
                             }
@@ -686,8 +685,8 @@ namespace rPlanControl.dal.ManagersDAO
                     }
                 }                
                 // The same query runs once per entry in WorkIds, and again above when WorkId is
-                // positive. A WorkWorkerId can therefore be queued several times; the last entry
-                // queued is the status that stays written.
+                // positive. A WorkWorkerId can therefore be queued several times, with the same
+                // status.
                 if (searchCriteria.WorkIds != null)
                 {
                     foreach (var workId1 in searchCriteria.WorkIds)
@@ -705,7 +704,7 @@ namespace rPlanControl.dal.ManagersDAO
                                     var WorkerId = int.Parse(d["WorkerId"].ToString());
                                     var SubCId = int.Parse(d["SubContractorId"].ToString());
                                     var WorkWorkerId = int.Parse(d["WorkWorkerId"].ToString());
-                                    var authStatus = authDAO.AuthorizeWorker(WorkerId, SubCId, workId1);
+                                    var authStatus = authDAO.AuthorizeWorker(WorkerId, SubCId, int.Parse(d["WorkId"].ToString()));
 
                                     dwws.Add(new KeyValuePair<int, int>(WorkWorkerId, authStatus));
                                 }
@@ -772,8 +771,8 @@ namespace rPlanControl.dal.ManagersDAO
                                 cDetails.detail = cName;
                                 // Each result row is one status and planned combination. Status 0,
                                 // 1 and 2 map to not authorized, authorized with incidence, and
-                                // authorized. A later row with the same status replaces that
-                                // column's count, while total keeps adding.
+                                // authorized. A later row with the same status adds to that
+                                // column's count, as to total.
                                 if (status == 0)
                                 {
                                     cDetails.noAuthorizedCount = val;
@@ -794,15 +793,15 @@ namespace rPlanControl.dal.ManagersDAO
                             {
                                 if (status == 0)
                                 {
-                                    cDetails.noAuthorizedCount = val ;
+                                    cDetails.noAuthorizedCount += val ;
                                 }
                                 else if (status == 1)
                                 {
-                                    cDetails.incAuthorizedCount = val ;
+                                    cDetails.incAuthorizedCount += val ;
                                 }
                                 else if (status == 2)
                                 {
-                                    cDetails.authorizedCount = val;
+                                    cDetails.authorizedCount += val;
                                 }
 
                                 cDetails.total += val;
