@@ -163,8 +163,8 @@ namespace rPlanControl.dal.Tests
             var dni = WorkerType("DNI");
             var epi = WorkerType("EPI", 0);
             var dao = new DocumentDAO(Config);
-            Assert.Equal(0, dao.UploadWorkerDocumentFile(new WorkerDocument { WorkerId = worker.WorkerId, DocumentTypeId = dni.DocumentTypeId, WorkId = work.WorkId, Document = "dni.pdf", State = 2, RoleId = 4, ExpirationDate = new DateTime(2030, 5, 1) }, 1, 0, 0));
-            int uploaded = WorkerDocumentId(dni.DocumentTypeId);
+            int uploaded = dao.UploadWorkerDocumentFile(new WorkerDocument { WorkerId = worker.WorkerId, DocumentTypeId = dni.DocumentTypeId, WorkId = work.WorkId, Document = "dni.pdf", State = 2, RoleId = 4, ExpirationDate = new DateTime(2030, 5, 1) }, 1, 0, 0);
+            Assert.Equal(WorkerDocumentId(dni.DocumentTypeId), uploaded);
             Assert.True(new DocumentDAO(Config).MarkWorkerDocument(work.WorkId, epi.DocumentTypeId, worker.WorkerId, "31/01/2031", 0, 1, 0));
             int marked = WorkerDocumentId(epi.DocumentTypeId);
 
@@ -278,8 +278,8 @@ namespace rPlanControl.dal.Tests
             Assert.Null(dao.GetExpirationDocumentListbyContractor(work.WorkId, 0));
             Assert.Single(dao.GetExpirationDocumentListbyWorker(work.WorkId, worker.WorkerId));
             Assert.Single(dao.GetExpirationDocumentListbyWorker(0, worker.WorkerId));
-            Assert.Equal(new[] { contractor.SubContractorId }, dao.ContractorsWithExpiredDocuments());
-            Assert.Empty(dao.WorkersWithExpiredDocuments());
+            Assert.Empty(dao.ContractorsWithExpiredDocuments());
+            Assert.Equal(new[] { worker.WorkerId }, dao.WorkersWithExpiredDocuments());
 
             Assert.True(new DocumentDAO(Config).ExpireDocumentDelete(expired.SubContractorDocumentId, 2));
             Assert.True(new DocumentDAO(Config).ExpireDocumentDelete(WorkerDocumentId(dni.DocumentTypeId), 1));
@@ -295,6 +295,7 @@ namespace rPlanControl.dal.Tests
             var insurance = CompanyType("RC");
             var plan = CompanyType("PSS", 0);
             var dni = WorkerType("DNI");
+            Upload(contractor.SubContractorId, insurance.DocumentTypeId, null, 1);
             Upload(contractor.SubContractorId, insurance.DocumentTypeId, null, 1, expiry: DateTime.Today.AddDays(10));
             new DocumentDAO(Config).MarkWorkerDocument(work.WorkId, dni.DocumentTypeId, worker.WorkerId, DateTime.Today.AddDays(90).ToString("dd/MM/yyyy"), 1, 0, 0);
 

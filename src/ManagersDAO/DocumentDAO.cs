@@ -586,8 +586,7 @@ namespace rPlanControl.dal.ManagersDAO
         }
 
         /// <summary>
-        /// New documents (id 0) are inserted. The return value is wd.WorkerDocumentId, which stays
-        /// 0 for inserts because the copy wdc, not wd, receives the generated key.
+        /// New documents (id 0) are inserted. Returns the id of the document saved.
         /// </summary>
         public int UploadWorkerDocumentFile(WorkerDocument wd, int general, int specific, int authPay)
         {
@@ -615,6 +614,7 @@ namespace rPlanControl.dal.ManagersDAO
                     wdc.DocumentTypeId = wd.DocumentTypeId;
                     db.WorkerDocument.Add(wdc);
                     db.SaveChanges();
+                    return wdc.WorkerDocumentId;
                 }
                 else
                 {
@@ -1596,11 +1596,10 @@ namespace rPlanControl.dal.ManagersDAO
                 }
                 foreach (var contractorDoc in conDoc.Where(d => d.General == 1))
                 {
-                    // FirstOrDefault takes any row for this type and contractor, regardless of
-                    // work or active flag. The branches below therefore see whichever row the
-                    // database returns first.
+                    // FirstOrDefault takes the active row for this type and contractor, regardless
+                    // of work.
                     var cd = db.SubContractorDocument.FirstOrDefault(m => m.DocumentTypeId == contractorDoc.DocumentTypeId &&
-                                                                                        m.SubContractorId == contractorId);
+                                                                                        m.SubContractorId == contractorId && m.active);
                     if (cd == null)
                     {
                         docs.Add(new EventBasedDocument
@@ -1616,8 +1615,7 @@ namespace rPlanControl.dal.ManagersDAO
                     else if(cd.active == true)
                     {
                         // Expiry is compared against today plus 15 days, so already expired
-                        // documents are included as well. Only an active matching row is checked.
-                        // An inactive first match adds nothing, not even a missing entry.
+                        // documents are included as well.
                         if (cd.ExpirationDate != null && cd.ExpirationDate <= DateTime.Today.AddDays(15))
                         {
                             docs.Add(new EventBasedDocument
@@ -1663,7 +1661,7 @@ namespace rPlanControl.dal.ManagersDAO
                     foreach (var workerDoc in workDoc.Where(d => d.General == 1))
                     {
                         var wd = db.WorkerDocument.FirstOrDefault(m => m.DocumentTypeId == workerDoc.DocumentTypeId &&
-                                                                                        m.WorkerId == worker.WorkerId);
+                                                                                        m.WorkerId == worker.WorkerId && m.active);
                         if (wd == null)
                         {
                             docs.Add(new EventBasedDocument
@@ -1705,7 +1703,7 @@ namespace rPlanControl.dal.ManagersDAO
                     foreach (var contractorDoc in conDoc.Where(d => d.Specific == 1))
                     {
                         var cd = db.SubContractorDocument.FirstOrDefault(m => m.DocumentTypeId == contractorDoc.DocumentTypeId &&
-                                                                                            m.SubContractorId == contractorId && m.WorkId == work.WorkId);
+                                                                                            m.SubContractorId == contractorId && m.WorkId == work.WorkId && m.active);
                         if (cd == null)
                         {
                             docs.Add(new EventBasedDocument
@@ -1763,7 +1761,7 @@ namespace rPlanControl.dal.ManagersDAO
                         foreach (var workerDoc in workDoc.Where(d => d.Specific == 1) )
                         {
                             var wd = db.WorkerDocument.FirstOrDefault(m => m.DocumentTypeId == workerDoc.DocumentTypeId &&
-                                                                                            m.WorkerId == worker.WorkerId && m.WorkId == work.WorkId);
+                                                                                            m.WorkerId == worker.WorkerId && m.WorkId == work.WorkId && m.active);
                             if (wd == null)
                             {
                                 docs.Add(new EventBasedDocument
@@ -2080,9 +2078,9 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                // A row is included when its expiration date is on or after today plus 15 days. A
+                // A row is included when its expiration date is on or before today plus 15 days. A
                 // null contractor id is returned as 0.
-                return db.SubContractorDocument.Include(d => d.DocumentType).Where(d => d.ExpirationDate >= DateTime.Today.AddDays(15)).Select(d => d.SubContractorId ?? 0).Distinct().ToList();
+                return db.SubContractorDocument.Include(d => d.DocumentType).Where(d => d.ExpirationDate <= DateTime.Today.AddDays(15)).Select(d => d.SubContractorId ?? 0).Distinct().ToList();
                
             }
             catch (Exception e)
@@ -2095,9 +2093,9 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                // A row is included when its expiration date is on or after today plus 15 days. A
+                // A row is included when its expiration date is on or before today plus 15 days. A
                 // null worker id is returned as 0.
-                return db.WorkerDocument.Include(d => d.DocumentType).Where(d => d.ExpirationDate >= DateTime.Today.AddDays(15)).Select(d => d.WorkerId ?? 0).Distinct().ToList();
+                return db.WorkerDocument.Include(d => d.DocumentType).Where(d => d.ExpirationDate <= DateTime.Today.AddDays(15)).Select(d => d.WorkerId ?? 0).Distinct().ToList();
             }
             catch (Exception e)
             {
