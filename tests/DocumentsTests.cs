@@ -80,13 +80,16 @@ namespace rPlanControl.dal.Tests
         }
 
         [Fact]
-        public void NeverExpiredIsStoredAsSent()
+        public void TypeFlagsAreStoredAsSent()
         {
             var type = CompanyType("RC");
+            var aliased = SaveType(new DocumentType { Name = "Alta", Abreviation = "ALT", Autonoma = 1, CompanyIndi = 1 });
 
             new DocumentDAO(Config).SaveDocumentMaintanaceConfig(new DocumentType { DocumentTypeId = type.DocumentTypeId, NeverExpired = 1 });
 
             Assert.Equal(1, new DocumentDAO(Config).DocumentTypeGeybyId(type.DocumentTypeId).NeverExpired);
+            var read = new DocumentDAO(Config).DocumentTypeGeybyId(aliased.DocumentTypeId);
+            Assert.Equal((1, 1), (read.AuthPay.Value, read.Subsanable.Value));
         }
 
         [Fact]
@@ -205,7 +208,7 @@ namespace rPlanControl.dal.Tests
             var dao = new DocumentDAO(Config);
             var company = dao.GetAllContractorDocumentList(work.WorkId, 0, contractor.SubContractorId, 0, 0);
             Assert.Equal(new[] { ("PSS", false), ("RC", true) }, company.Select(d => (d.DocAbreviation, d.active)));
-            Assert.Equal((2, 1), (company[1].ContractorRole.Value, company[1].General.Value));
+            Assert.Equal((2, 1, 1), (company[1].ContractorRole.Value, company[1].General.Value, company[1].AuthPay.Value));
             Assert.Equal(new[] { "SUB" }, dao.GetAllContractorDocumentList(work.WorkId, 0, contractor.SubContractorId, 99, 0).Select(d => d.DocAbreviation));
             Assert.Equal(new[] { "PSS", "RC" }, dao.GetAllContractorDocumentList(work.WorkId, 0, contractor.SubContractorId, 0, 2).Select(d => d.DocAbreviation));
             var noWorkers = NewContractor("Tey", ContractorType.NoWorkerCompany);

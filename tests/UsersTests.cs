@@ -85,6 +85,7 @@ namespace rPlanControl.dal.Tests
 
             Assert.Equal(0, dao.ResetPassword(new PasswordReset { Email = "jvila@obra.test", Token = "tok-2", Password = "new" }));
             Assert.Equal(1, dao.ResetPassword(new PasswordReset { Email = "jvila@obra.test", Token = "tok-1", Password = "new" }));
+            Assert.Equal(0, dao.ResetPassword(new PasswordReset { Email = "jvila@obra.test", Token = "", Password = "other" }));
 
             var user = new UsuarioDAO(Config).SelectUser("jvila");
             Assert.Equal("new", user.Password);

@@ -22,9 +22,9 @@ namespace rPlanControl.dal.Entities
         public string Abreviation { get; set; }
         public int? Company { get; set; }
         [NotMapped]
-        public int? Autonoma { get {return AuthPay;}set {value = AuthPay; } }
+        public int? Autonoma { get {return AuthPay;}set {AuthPay = value; } }
         [NotMapped]
-        public int? CompanyIndi { get {return Subsanable;} set {value = Subsanable; } }
+        public int? CompanyIndi { get {return Subsanable;} set {Subsanable = value; } }
         public int? Worker { get; set; }
         public int? Freelancer { get; set; }
         public int? FreelancerCompany { get; set; }
@@ -33,7 +33,7 @@ namespace rPlanControl.dal.Entities
         public int? Specific { get; set; }
         public int? NeverExpired { get; set; }
         [NotMapped]
-        public int? Expired { get => (NeverExpired==1 ? 0 : 1) ; set => value = (NeverExpired==1 ? 0 : 1) ; }
+        public int? Expired { get => (NeverExpired==1 ? 0 : 1) ; set => NeverExpired = (value==1 ? 0 : 1) ; }
         public int? AuthWork { get; set; }
         public int? AuthPay { get; set; }
         public int? Subsanable { get; set; }

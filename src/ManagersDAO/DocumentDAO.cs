@@ -929,12 +929,12 @@ namespace rPlanControl.dal.ManagersDAO
                                     General = (result[11] != DBNull.Value) ? int.Parse(result[11].ToString()) : (int?)null,
                                     Specific = (result[12] != DBNull.Value) ? int.Parse(result[12].ToString()) : (int?)null,
                                     AuthWork = (result[13] != DBNull.Value) ?  int.Parse(result[13].ToString()) : (int?)null,
-                                    AuthPay = (result[14] != DBNull.Value) ? int.Parse(result[14].ToString()) : (int?)null,
+                                    AuthPay = (result[19] != DBNull.Value) ? int.Parse(result[19].ToString()) : (int?)null,
                                     Subsanable = (result[15] != DBNull.Value )?int.Parse(result[15].ToString()): (int?)null,
                                     NeverExpired = (result[16] != DBNull.Value) ? int.Parse(result[16].ToString()) : (int?)null,
                                     ContractorWorkId = (result[17] != DBNull.Value) ? int.Parse(result[17].ToString()): (int?)null,
                                     InSubcontractor = (result[18] != DBNull.Value) ? int.Parse(result[18].ToString()): (int?)null,
-                                    Freelancer = (result[19] != DBNull.Value) ? int.Parse(result[19].ToString()) : (int?)null,
+                                    Freelancer = (result[14] != DBNull.Value) ? int.Parse(result[14].ToString()) : (int?)null,
                                     ContractorApproved = (result[20] != DBNull.Value)? int.Parse(result[20].ToString()): (int?)null,
                                     ContractorRole = (result[21] != DBNull.Value)? int.Parse(result[21].ToString()) : (int?)null,
                                     active = result[22] != DBNull.Value && Convert.ToBoolean(result[22]),
@@ -1565,8 +1565,7 @@ namespace rPlanControl.dal.ManagersDAO
             {
                 List<EventBasedDocument> docs = new List<EventBasedDocument>();
 
-                // sc must exist and have a type, or the switch below throws. The exception is then
-                // swallowed into an empty list.
+                // sc must exist and have a type, or the switch below throws.
                 SubContractor sc = db.SubContractor.FirstOrDefault(m => m.SubContractorId == contractorId);
                 List<DocumentType> conDoc = new List<DocumentType>();
                 List<DocumentType> workDoc = new List<DocumentType>();
@@ -1738,8 +1737,8 @@ namespace rPlanControl.dal.ManagersDAO
                     }
                     foreach (var worker in workers)
                     {
-                        // Here the default case leaves workDoc unchanged as well. An unknown or
-                        // null worker type therefore reuses the previous worker's document types.
+                        // A null worker type leaves workDoc unchanged, so it reuses the previous
+                        // worker's document types; an unknown one gets none.
                         if (worker.WorkerType != null)
                         {
                             switch ((WorkerType)worker.WorkerType)
@@ -1754,6 +1753,7 @@ namespace rPlanControl.dal.ManagersDAO
                                     workDoc = db.DocumentType.Where(m => m.FreelancerCompany == 1 && m.IsActive == 1).Distinct().ToList();
                                     break;
                                 default:
+                                    workDoc = new List<DocumentType>();
                                     break;
                             }
                         }
@@ -1811,9 +1811,7 @@ namespace rPlanControl.dal.ManagersDAO
             }
             catch (Exception e)
             {
-                // Any failure yields an empty list rather than an exception, so callers cannot
-                // tell an error apart from "nothing missing".
-                return new List<EventBasedDocument>();
+                throw e;
             }
         }
 
@@ -2069,8 +2067,7 @@ namespace rPlanControl.dal.ManagersDAO
             }
             catch (Exception e)
             {
-                // Errors are swallowed here in the same way and return an empty list.
-                return new List<EventBasedDocument>();
+                throw e;
             }
         }
 

@@ -192,7 +192,7 @@ namespace rPlanControl.dal.ManagersDAO
             int result = 0;
             try
             {
-                string sql = "UPDATE user SET Password={0} WHERE Email={1} AND Token={2}";
+                string sql = "UPDATE user SET Password={0} WHERE Email={1} AND Token={2} AND Token<>''";
                 result = db.Database.ExecuteSqlRaw(sql, reset.Password ?? string.Empty, reset.Email ?? string.Empty, reset.Token ?? string.Empty);
                 if (result > 0)
                 {
@@ -393,6 +393,7 @@ namespace rPlanControl.dal.ManagersDAO
             try
             {
                 var usuario = db.User.Find(usuarioId);
+                if (usuario == null) return false;
                 db.User.Remove(usuario);
                 return db.SaveChanges() > 0;
             }
