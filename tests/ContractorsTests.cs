@@ -121,6 +121,7 @@ namespace rPlanControl.dal.Tests
             int link = dao.WorkWorkerExist(two.WorkId, worker.WorkerId);
             Assert.True(link > 0);
             Assert.Equal(0, dao.WorkWorkerExist(two.WorkId, single.WorkerId));
+            Assert.Equal(dao.WorkWorkerExist(one.WorkId, single.WorkerId), dao.GetDayWorkWorker(one.WorkId, DateTime.Today).Single().WorkWorkerId);
             Assert.False(dao.WorkWorkerExist(worker.WorkerId));
             Assert.True(dao.WorkWorkerExist(free.WorkerId));
             Assert.Equal(worker.WorkerId, dao.GetWorkerIdByWorkWorker(link));

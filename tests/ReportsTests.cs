@@ -130,6 +130,7 @@ namespace rPlanControl.dal.Tests
         public void AttendanceReportsCountPlannedAndAttendingWorkersPerDayAndContractor()
         {
             var (work, anna, bosc, _, _, _) = Week();
+            new NoteDAO(Config).SaveNote(new Note { KeyId = work.WorkId, TypeId = 5, NoteDate = Monday, Notes = "Viento" });
             var criteria = new WorkersAssistanceSearchCriteria { WorkId = work.WorkId, WorkIdsWithCommas = work.WorkId + ",x", FromDate = Monday, ToDate = Monday.AddDays(6) };
             var dao = new ReportDAO(Config);
 
@@ -176,8 +177,8 @@ namespace rPlanControl.dal.Tests
         [Fact]
         public void AuthorisationReportsCountWorkersByStatus()
         {
-            // GetWorkersAuthorizationReportNew takes a single WorkId only above 1; on a new database the first work is 1.
-            Exec("ALTER TABLE work AUTO_INCREMENT = 2");
+            // The first work is 1, which GetWorkersAuthorizationReportNew takes as a single work too.
+            Exec("ALTER TABLE work AUTO_INCREMENT = 1");
             var (work, anna, bosc, marta, pau, joan) = Week();
             var dni = SaveType(new DocumentType { Name = "DNI", Abreviation = "DNI", Worker = 1, AuthWork = 1 });
             WorkerDocument(marta.WorkerId, work.WorkId, dni.DocumentTypeId, DateTime.Today.AddYears(1));
@@ -234,6 +235,7 @@ namespace rPlanControl.dal.Tests
             var newest = report.GetContractorAuthToPayReport(new WorkersAssistanceSearchCriteria { WorkId = work.WorkId, HiddenState = 1 }).Single();
             Assert.Equal(("No autoritzat", "Excavaciones Norte"), (newest.AuthorizedToPay, newest.ContrcatorName));
             Assert.Equal("Autoritzat", report.GetContractorAuthToPayReport(new WorkersAssistanceSearchCriteria { FromDate = DateTime.Today.AddDays(-2), ToDate = DateTime.Today.AddHours(-1) }).Single().AuthorizedToPay);
+            Assert.Equal(2, report.GetContractorAuthToPayReport(new WorkersAssistanceSearchCriteria()).Count);
         }
     }
 }

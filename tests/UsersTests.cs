@@ -264,6 +264,7 @@ namespace rPlanControl.dal.Tests
 
             Exec("INSERT INTO dayworkworker (WorkId, PlanDate, WorkWorkerId, WorkerNote) VALUES (1, '2027-01-04', 12, 'Llega tarde')");
             Assert.Equal("Llega tarde", dao.GetNoteByKeyTypeDate(12, new DateTime(2027, 1, 4)));
+            Assert.Null(dao.GetNoteByKeyTypeDate(12, new DateTime(2027, 1, 5)));
         }
 
         [Fact]

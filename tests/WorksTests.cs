@@ -53,6 +53,7 @@ namespace rPlanControl.dal.Tests
 
             Exec("INSERT INTO dayworkworker (WorkId, PlanDate) VALUES (@p0, '2027-03-01')", open.WorkId);
             Assert.Equal(open.WorkId, new WorkDAO(Config).GetAllWorks(havePlan: true).Single().WorkId);
+            Assert.Empty(new WorkDAO(Config).GetAllWorks(true, true));
 
             Assert.True(new WorkDAO(Config).DeleteWork(open.WorkId));
             Assert.Null(new WorkDAO(Config).GetWorkById(open.WorkId));
@@ -124,6 +125,7 @@ namespace rPlanControl.dal.Tests
         {
             var work = NewWork("OB1");
             var plan = NewPlan(work.WorkId, Monday, Monday.AddDays(13));
+            Assert.False(new WorkDAO(Config).SaveWorkPlan(plan));
             var dao = new WorkDAO(Config);
 
             Assert.False(dao.CheckDatePlan(work.WorkId, Monday.AddDays(10), Monday.AddDays(20)));
@@ -179,6 +181,11 @@ namespace rPlanControl.dal.Tests
             Assert.Equal(new[] { contractor.SubContractorId }, dao.GetContractorsForWorkDay(work.WorkId, Monday.AddDays(1)));
             Assert.Single(dao.GetAllDayPlans(Monday.AddDays(1)));
             Assert.Empty(dao.GetAllDayPlans(Monday.AddDays(2)));
+
+            new WorkDAO(Config).DeleteDayPlan(work.WorkId, Monday);
+            new WorkDAO(Config).DeleteDayPlan(work.WorkId, Monday.AddDays(13));
+            Assert.Equal(new[] { (Monday.AddDays(1), Monday.AddDays(1)), (Monday.AddDays(1), Monday.AddDays(1)), (Monday.AddDays(3), Monday.AddDays(12)) },
+                new WorkDAO(Config).GetAllPlans().Select(p => (p.StartDate.Value, p.EndDate.Value)).OrderBy(p => p.Item1));
         }
 
         [Fact]
@@ -249,11 +256,15 @@ namespace rPlanControl.dal.Tests
         {
             var (work, contractor, worker, workWorkerId) = PlannedDay(Monday);
             new WorkDAO(Config).SaveDayPlanWorkWorkerFix(0, true, work.WorkId, workWorkerId, "2027-03-01");
+            var other = NewWork("OB2");
+            Link(other.WorkId, contractor.SubContractorId);
+            new WorkDAO(Config).SaveDayPlanWorkWorkerFix(0, true, other.WorkId, new WorkerDAO(Config).WorkWorkerExist(other.WorkId, worker.WorkerId), "2027-03-01");
 
             int result = new WorkDAO(Config).DeletWorkContractor(new DayWorkContractor { WorkId = work.WorkId, ContractorId = contractor.SubContractorId, PlanDate = Monday });
 
             Assert.Equal(2, result);
             Assert.Empty(new WorkerDAO(Config).GetDayWorkWorker(work.WorkId, Monday));
+            Assert.Single(new WorkerDAO(Config).GetDayWorkWorker(other.WorkId, Monday));
             Assert.Empty(new WorkDAO(Config).GetContractorsForWorkDay(work.WorkId, Monday));
         }
 
@@ -265,7 +276,7 @@ namespace rPlanControl.dal.Tests
             var late = NewWorker(contractor.SubContractorId, "Quim");
             var wdao = new WorkDAO(Config);
             Assert.True(wdao.SaveDayPlanWorkWorkerFix(0, true, work.WorkId, workWorkerId, "2027-03-01"));
-            new WorkDAO(Config).SaveDayWorkWorker(new DayWorkWorker { WorkId = work.WorkId, WorkerId = extra.WorkerId, PlanDate = Monday, Planned = false, AssistStatus = true });
+            Assert.Equal(1, new WorkDAO(Config).SaveDayWorkWorker(new DayWorkWorker { WorkId = work.WorkId, WorkerId = extra.WorkerId, PlanDate = Monday, Planned = false, AssistStatus = true }));
             Assert.True(new WorkDAO(Config).SaveDayPlanWorkWorkerFix(0, false, work.WorkId, 0, "2027-03-01", late.WorkerId));
 
             var dao = new WorkerDAO(Config);
@@ -311,6 +322,7 @@ namespace rPlanControl.dal.Tests
             new WorkDAO(Config).WorkToExecution(running.WorkId, DateTime.Today.AddDays(10));
             foreach (var work in new[] { open, expired, running })
                 new WorkDAO(Config).SaveDayPlan(new DayPlan { WorkId = work.WorkId, PlanDate = Monday, Planned = true }, false);
+            Exec("UPDATE work SET Expiration = NULL WHERE WorkId = @p0", open.WorkId);
 
             var dao = new WorkDAO(Config);
             Assert.Equal(new[] { "Invalid user" }, dao.ValidateLogin("movil", "wrong"));

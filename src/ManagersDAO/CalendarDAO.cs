@@ -50,9 +50,9 @@ namespace rPlanControl.dal.ManagersDAO
 
                 do
                 {
-                    // An id that matches no calendar gives null here, and reading ParentId on the
-                    // next line then throws.
+                    // An id that matches no calendar ends the walk.
                     var calendar = db.Calendar.FirstOrDefault(p => p.CalendarId == id);
+                    if (calendar == null) break;
 
                     calendarlist.Add(calendar);
 

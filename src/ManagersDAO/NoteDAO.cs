@@ -85,9 +85,8 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                // With no matching day record FirstOrDefault yields null and reading WorkerNote
-                // throws.
-                var note = db.DayWorkWorker.Where(m => m.WorkWorkerId == workWorkerId && m.PlanDate == date).FirstOrDefault().WorkerNote;
+                // With no matching day record there is no note, and null is returned.
+                var note = db.DayWorkWorker.Where(m => m.WorkWorkerId == workWorkerId && m.PlanDate == date).FirstOrDefault()?.WorkerNote;
                 return note;
 
             }

@@ -277,16 +277,15 @@ namespace rPlanControl.dal.ManagersDAO
                 var mysqlSelect = db.Note.Where(x => x.KeyId == workId && x.TypeId == 5);
 
 
-                // Distinct removes only identical date and text pairs. Two different notes that
-                // fall on the same day make ToDictionary throw on the duplicate key.
+                // Distinct removes only identical date and text pairs. Two different notes can
+                // still fall on the same day.
                 var dict1 = mysqlSelect
                 .Select(p => new { p.NoteDate, p.Notes })
                 .Distinct()
                 .AsEnumerable()
-                 .ToDictionary(kvp => kvp.NoteDate.Value.ToString("dd/MM/yyyy"), kvp => kvp.Notes);
+                 .Select(kvp => KeyValuePair.Create(kvp.NoteDate.Value.ToString("dd/MM/yyyy"), kvp.Notes));
 
-                // The HashSet keeps only the first note per date key. The dictionary above already
-                // has unique keys, so nothing is dropped here.
+                // The HashSet keeps only the first note per date key.
                 var noteDateHashset = new HashSet<string>();
                 foreach (var kvp in dict1)
                 {
@@ -855,9 +854,9 @@ namespace rPlanControl.dal.ManagersDAO
                 DateTime fromDate = Convert.ToDateTime(searchCriteria.FromDate != null ? searchCriteria.FromDate : DateTime.Now);
                 DateTime toDate = Convert.ToDateTime(searchCriteria.ToDate != null ? searchCriteria.ToDate : DateTime.Now);
 
-                // A single WorkId above 1 replaces any WorkIds list. Otherwise WorkIds must be
+                // A single WorkId above 0 replaces any WorkIds list. Otherwise WorkIds must be
                 // non-null, or the foreach below throws.
-                if (searchCriteria.WorkId > 1)
+                if (searchCriteria.WorkId > 0)
                 {
                     searchCriteria.WorkIds = new int[] { searchCriteria.WorkId };                    
                 }
@@ -908,7 +907,7 @@ namespace rPlanControl.dal.ManagersDAO
                                     // With a single work, rows are grouped by subcontractor
                                     // abbreviation. Across several works, they are grouped by work
                                     // display name.
-                                    if (searchCriteria.WorkId>1)
+                                    if (searchCriteria.WorkId>0)
                                     {
                                         details = contractistesDAO.GetSubContractorById(contractorWork.Key).Abbreviation;
                                     }
@@ -1193,9 +1192,9 @@ namespace rPlanControl.dal.ManagersDAO
                 }
 
                 string mysqlSelect = "";
-                // conditions must be non-empty here. With WorkId 0 or less and either date
-                // missing, the statement ends in "WHERE  order by", which MySQL rejects.
-                mysqlSelect = "SELECT a.Id, a.ContractorId, a.AuthorizedToPay, a.Date, a.LastChangedBy, a.WorkId, a.WorkerId, c.Name FROM authpaylog a join subcontractor c on a.ContractorId = c.subContractorId WHERE " + conditions + " order by a.Date desc";
+                // With WorkId 0 or less and either date missing, there are no conditions and every
+                // entry is read.
+                mysqlSelect = "SELECT a.Id, a.ContractorId, a.AuthorizedToPay, a.Date, a.LastChangedBy, a.WorkId, a.WorkerId, c.Name FROM authpaylog a join subcontractor c on a.ContractorId = c.subContractorId WHERE " + (conditions != "" ? conditions : "TRUE") + " order by a.Date desc";
                 using (var command = db.Database.GetDbConnection())
                 {
                     command.Open();

@@ -35,8 +35,8 @@ namespace rPlanControl.dal.ManagersDAO
 
                 if (havePlan)
                 {
-                    var dayPlans = db.DayWorkWorker.Where(p => p.PlanDate >= DateTime.Today || p.PlanDate < DateTime.Today);
-                    works = db.Work.Where(work => dayPlans.Select(y => y.WorkId).Contains(work.WorkId)).ToList();
+                    var dayPlans = db.DayWorkWorker.Where(p => p.PlanDate >= DateTime.Today || p.PlanDate < DateTime.Today).Select(y => y.WorkId).ToList();
+                    works = works.Where(work => dayPlans.Contains(work.WorkId)).ToList();
                 }
 
                 return works;
@@ -108,7 +108,7 @@ namespace rPlanControl.dal.ManagersDAO
 
         public int SaveDayWorkWorker(DayWorkWorker dww)
         {
-            int rest;
+            int rest = 0;
             try
             {
                 if (dww.DayWorkPlanId > 0)
@@ -122,11 +122,12 @@ namespace rPlanControl.dal.ManagersDAO
                         try
                         {
                             db.DayWorkWorker.Add(dww);
-                            db.SaveChanges();
+                            rest = db.SaveChanges();
                         }
                         catch
                         {
                             db.DayWorkWorker.Remove(dww);
+                            throw;
                         }
 
                     }
@@ -144,17 +145,18 @@ namespace rPlanControl.dal.ManagersDAO
                         try
                         {
                             db.DayWorkWorker.Add(dww);
-                            db.SaveChanges();
+                            rest = db.SaveChanges();
 
                         }
                         catch
                         {
                             db.DayWorkWorker.Remove(dww);
+                            throw;
                         }
                     }
                 } 
 
-                rest =  db.SaveChanges();
+                rest +=  db.SaveChanges();
             }
             catch (Exception ex)
             {
@@ -298,7 +300,7 @@ namespace rPlanControl.dal.ManagersDAO
             catch (Exception ex)
             {
                 db.Plan.Remove(plan);
-                return true;
+                return false;
             }
 
         }
@@ -603,7 +605,7 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     try
                     {
-                        db.DayWorkContractor.Add(new DayWorkContractor()
+                        db.DayWorkContractor.Add(d = new DayWorkContractor()
                         {
                             ContractorId = dwc.ContractorId,
                             PlanDate = dwc.PlanDate,
@@ -614,7 +616,7 @@ namespace rPlanControl.dal.ManagersDAO
                     }
                     catch
                     {
-                        db.DayWorkContractor.Remove(dwc);
+                        db.DayWorkContractor.Remove(d);
                     }
                 }
                 else
@@ -1128,7 +1130,7 @@ namespace rPlanControl.dal.ManagersDAO
                     today = today.AddDays(excount);
                     while (res.Read())
                     {
-                        DateTime exp = Convert.ToDateTime(res["Expiration"]);
+                        DateTime? exp = res["Expiration"] as DateTime?;
                         int status = !string.IsNullOrEmpty(res["Status"].ToString()) ? int.Parse(res["Status"].ToString()) : 0;
                         if (exp < DateTime.Today )
                         {
@@ -1541,6 +1543,7 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     DateTime end = plan.EndDate.Value;
                     plan.EndDate = planDate.AddDays(-1);
+                    if (plan.EndDate < plan.StartDate) db.Plan.Remove(plan);
                     result = db.SaveChanges();
                     Entities.Plan plan1 = new Entities.Plan()
                     {
@@ -1548,8 +1551,8 @@ namespace rPlanControl.dal.ManagersDAO
                         StartDate = planDate.AddDays(1),
                         EndDate = end
                     };
-                    db.Plan.Add(plan1);
-                    result = db.SaveChanges();
+                    if (plan1.StartDate <= end) db.Plan.Add(plan1);
+                    result += db.SaveChanges();
                 }
                 return result > 0;
             }

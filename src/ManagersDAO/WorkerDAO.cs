@@ -196,9 +196,9 @@ namespace rPlanControl.dal.ManagersDAO
 
                     };
                     db.WorkWorker.Add(workworker);
-                    // The id is read before SaveChanges runs, so it still holds the value set on
-                    // the new object at that point. The plan row below is only created when this
-                    // value is above 0.
+                    // The link is saved first so that its new id can be read. The plan row below
+                    // is only created when this value is above 0.
+                    db.SaveChanges();
                     wwId = workworker.WorkWorkerId;
 
                 }
