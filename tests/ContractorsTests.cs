@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 11 to 14: subcontractors and workers.</summary>
+    /// <summary>Subcontractors and workers.</summary>
     public class ContractorsTests : DbTest
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 23 to 28: document types, contractor and worker documents, security review, expiry.</summary>
+    /// <summary>Document types, contractor and worker documents, security review, expiry.</summary>
     public class DocumentsTests : DbTest
     {
         static DocumentType CompanyType(string abbreviation, int general = 1) =>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 34 to 38: e-mail pool, scheduled e-mails, templates, e-mail log and notifications.</summary>
+    /// <summary>E-mail pool, scheduled e-mails, templates, e-mail log and notifications.</summary>
     public class EmailTests : DbTest
     {
         /// <summary>Generates the templates and gives them the event types 1 to 4 that the back office sets.</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 29 to 33: work and pay authorisation, and the reports.</summary>
+    /// <summary>Work and pay authorisation, and the reports.</summary>
     public class ReportsTests : DbTest
     {
         static readonly DateTime Monday = new DateTime(2027, 3, 1);

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 1 to 10: users, security and reference data.</summary>
+    /// <summary>Users, security and reference data.</summary>
     public class UsersTests : DbTest
     {
         int NewRole(string description) => Exec("INSERT INTO userrole (Description) VALUES (@p0)", description);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rPlanControl.dal.Tests
 {
-    /// <summary>Jobs 15 to 22: works, contractors on works, plans, day plans and attendance.</summary>
+    /// <summary>Works, contractors on works, plans, day plans and attendance.</summary>
     public class WorksTests : DbTest
     {
         static readonly DateTime Monday = new DateTime(2027, 3, 1);
