@@ -167,7 +167,7 @@ namespace rPlanControl.dal.ManagersDAO
                 }
                 auth = aux < auth ? aux : auth;
             }   
-            return (int)auth;
+            return auth;
         }
 
         public int AuthorizeContractor(int contractorId, int? workId = null)
@@ -182,7 +182,7 @@ namespace rPlanControl.dal.ManagersDAO
                 if (auth == 0)
                     break;
             }
-            return (int)auth;
+            return auth;
         }
         public int AuthorizeWorkerPay(int wid, int cid, int workId)
         {
@@ -203,7 +203,7 @@ namespace rPlanControl.dal.ManagersDAO
                     int aux = Authorize(wid, AppEnums.AuthorizeType.WorkerPayAuth, workId);
                     auth = aux < auth ? aux : auth;
                 }
-                return (int)auth;
+                return auth;
             }
             catch (Exception ex)
             {
@@ -222,7 +222,7 @@ namespace rPlanControl.dal.ManagersDAO
                     if (auth == 0)
                         break;
                 }
-                return (int)auth;
+                return auth;
             }
             catch (Exception ex)
             {
