@@ -38,9 +38,9 @@ namespace rPlanControl.dal.ManagersDAO
                         // subcontractor document set.
                         if (wc != null && wc.ParentId == null)
                         {
-                            if (c.SubContractorType == 1)
+                            if (c.SubContractorType == (int)ContractorType.Company)
                                 documentTypes = db.DocumentType.Where(m => m.Company == 1 && m.AuthWork == 1 && m.IsActive == 1).ToList();
-                            else if (c.SubContractorType == 2)
+                            else if (c.SubContractorType == (int)ContractorType.Freelancer)
                                 documentTypes = db.DocumentType.ToList().Where(m => m.Autonoma == 1 && m.AuthWork == 1 && m.IsActive == 1).ToList();
                             else
                                 documentTypes = db.DocumentType.ToList().Where(m => m.CompanyIndi == 1 && m.AuthWork == 1 && m.IsActive == 1).ToList();
@@ -65,7 +65,7 @@ namespace rPlanControl.dal.ManagersDAO
                         {
                             // This references c, so a Find that returned null would throw here
                             // instead of falling back to the subcontractor branch.
-                            documentTypes = db.DocumentType.Where(m => ((c.SubContractorType != 2 && m.Company == 1) || (c.SubContractorType == 2 && m.Freelancer == 1)) && m.AuthPay == 1 && m.IsActive == 1).ToList();
+                            documentTypes = db.DocumentType.Where(m => ((c.SubContractorType != (int)ContractorType.Freelancer && m.Company == 1) || (c.SubContractorType == (int)ContractorType.Freelancer && m.Freelancer == 1)) && m.AuthPay == 1 && m.IsActive == 1).ToList();
                         }
                         else
                         {
@@ -154,13 +154,13 @@ namespace rPlanControl.dal.ManagersDAO
                     switch (w.WorkerType)
                     {
                         case 0:
-                        case 1:
+                        case (int)WorkerType.Salaried:
                             aux = Authorize(workerId, AppEnums.AuthorizeType.SalariedWorkerWorkAuth, workId);
                             break;
-                        case 2:
+                        case (int)WorkerType.Self:
                             aux = Authorize(workerId, AppEnums.AuthorizeType.FreelanceWorkerWorkAuth, workId);
                             break;
-                        case 3:
+                        case (int)WorkerType.SelfCompany:
                             aux = Authorize(workerId, AppEnums.AuthorizeType.IndividualWorkerWorkAuth, workId);
                             break;
                     }

@@ -863,7 +863,7 @@ namespace rPlanControl.dal.ManagersDAO
                 // parentId.ToString() is never null, so only the numeric tests matter.
                 if (parentId.ToString() != null && parentId > 0)
                     queryStr = queryBase + "where dt.Subcontractor = 1  order by dt.abreviation ";
-                else if (freelancer.ToString() != null && freelancer == 2)
+                else if (freelancer.ToString() != null && freelancer == (int)ContractorType.Freelancer)
                     queryStr = queryBase + "where dt.authpay = 1  order by dt.abreviation ";
                 else
                 {
@@ -889,7 +889,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         connection.Close();
                     }
-                    if (type == 3) //Freelance
+                    if (type == (int)ContractorType.NoWorkerCompany)
                         queryStr = queryBase + "where dt.Subsanable = 1  order by dt.abreviation ";
                     else
                         queryStr = queryBase + "where dt.Company = 1  order by dt.abreviation ";
@@ -972,7 +972,7 @@ namespace rPlanControl.dal.ManagersDAO
                 // workerType 2 selects Freelancer-flagged types and 3 selects
                 // FreelancerCompany-flagged types. Any other value, including null, uses
                 // Worker-flagged types. The three queries differ only in that final filter.
-                if (workerType.HasValue && workerType.Value == 2) // Autonomo
+                if (workerType.HasValue && workerType.Value == (int)WorkerType.Self) // Autonomo
                 {
                     // The join keeps every matching document type, with a null worker document
                     // where none is active. Worker documents count when general (null workid) or
@@ -981,7 +981,7 @@ namespace rPlanControl.dal.ManagersDAO
                               " FROM documenttype dt left join (SELECT * FROM workerdocument WHERE Active=1) wd on dt.documentTypeId = wd.documenttypeid" +
                               " and (wd.workid is null or (wd.workid is not null && wd.workid = " + workId + " )) and(wd.WorkerId is null or(wd.WorkerId is not null && wd.WorkerId = " + workerId + ")) where dt.Freelancer = 1 order by dt.abreviation ";
                 }
-                else if (workerType.HasValue && workerType.Value == 3) // Autonomo Company
+                else if (workerType.HasValue && workerType.Value == (int)WorkerType.SelfCompany) // Autonomo Company
                 {
                     queryStr = "SELECT dt.DocumentTypeId, dt.Name, dt.abreviation, dt.Company, dt.Worker,  wd.WorkerId, wd.DocumentTypeId, wd.State, wd.Document, wd.ExpirationDate, wd.WorkerDocumentId , dt.General, dt.Specific, dt.Authwork, dt.authpay, dt.Subsanable, dt.NeverExpired, wd.workid, wd.approved, wd.RoleId" +
                               " FROM documenttype dt left join (SELECT * FROM workerdocument WHERE Active=1) wd on dt.documentTypeId = wd.documenttypeid" +
