@@ -283,14 +283,14 @@ namespace rPlanControl.dal.ManagersDAO
                     {
                         // Results are keyed by the work Alias, not WorkId. Two works with the same
                         // alias would merge into one entry.
-                        var workId = reader["Alias"].ToString();
-                        if (list.Keys.Contains(workId))
+                        var workAlias = reader["Alias"].ToString();
+                        if (list.Keys.Contains(workAlias))
                         {
-                            list.Where(m => m.Key.Equals(workId)).First().Value.Add(reader["Name"].ToString());
+                            list.Where(m => m.Key.Equals(workAlias)).First().Value.Add(reader["Name"].ToString());
                         }
                         else
                         {
-                            list.Add(workId, new List<string>() { reader["Name"].ToString()});
+                            list.Add(workAlias, new List<string>() { reader["Name"].ToString()});
                         }
                     }
                     reader.Close();

@@ -121,7 +121,7 @@ namespace rPlanControl.dal.ManagersDAO
                 // Returns one entry per matching row of work. The result is empty when the work
                 // does not exist or has no matching subcontractor.
                 string query = "SELECT work.SubContractorId, subcontractor.Name FROM work INNER JOIN subcontractor ON work.SubContractorId = subcontractor.SubContractorId where  work.WorkId=" + id.ToString();
-                List<SubContractor> products = new List<SubContractor>();
+                List<SubContractor> subContractors = new List<SubContractor>();
                 // The using block disposes the context's connection when it ends.
                 using (var connection = db.Database.GetDbConnection())
                 {
@@ -137,11 +137,11 @@ namespace rPlanControl.dal.ManagersDAO
                                 SubContractorId = Convert.ToInt32(reader[0]),
                                 Name = reader[1].ToString()
                             };
-                            products.Add(z);
+                            subContractors.Add(z);
                         }
                     }
                 }
-                return products;
+                return subContractors;
             }
             catch (Exception c)
             {

@@ -1157,20 +1157,20 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     cmd.CommandText = queryStr;
 
-                    var temp = cmd.ExecuteReader();
+                    var reader = cmd.ExecuteReader();
 
-                    while (temp.Read())
+                    while (reader.Read())
                     {
                         var sc = new SubContractor()
                         {
-                            SubContractorId = Convert.ToInt32(temp[0].ToString()),
-                            Abbreviation = temp[1].ToString(),
-                            CommercialName = temp[2].ToString(),
-                            Name = temp[3].ToString()
+                            SubContractorId = Convert.ToInt32(reader[0].ToString()),
+                            Abbreviation = reader[1].ToString(),
+                            CommercialName = reader[2].ToString(),
+                            Name = reader[3].ToString()
                         };
                         scList.Add(sc);
                     }
-                    temp.Close();
+                    reader.Close();
                 }
                 db_con.Close();
                 return scList;
@@ -1200,20 +1200,20 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     cmd.CommandText = queryStr;
 
-                    var temp = cmd.ExecuteReader();
+                    var reader = cmd.ExecuteReader();
 
-                    while (temp.Read())
+                    while (reader.Read())
                     {
                         var wi = new Worker()
                         {
-                            WorkerId = Convert.ToInt32(temp[0].ToString()),
-                            Names = temp[1].ToString(),
-                            Surnames = temp[2].ToString(),
-                            SubContractorId = Convert.ToInt32((temp[3].ToString()))
+                            WorkerId = Convert.ToInt32(reader[0].ToString()),
+                            Names = reader[1].ToString(),
+                            Surnames = reader[2].ToString(),
+                            SubContractorId = Convert.ToInt32((reader[3].ToString()))
                         };
                         wList.Add(wi);
                     }
-                    temp.Close();
+                    reader.Close();
                 }
                 db_con.Close();
                 return wList;
@@ -1308,20 +1308,20 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     cmd.CommandText = queryStr;
 
-                    var temp = cmd.ExecuteReader();
+                    var reader = cmd.ExecuteReader();
 
-                    while (temp.Read())
+                    while (reader.Read())
                     {
                         var work = new Work()
                         {
-                            WorkId = Convert.ToInt32(temp[0].ToString()),
-                            Abbreviation = temp[1].ToString(),
-                            Alias = temp[2].ToString(),
-                            ColorId = temp[3] != DBNull.Value ? int.Parse(temp[3].ToString()) : (int?)null
+                            WorkId = Convert.ToInt32(reader[0].ToString()),
+                            Abbreviation = reader[1].ToString(),
+                            Alias = reader[2].ToString(),
+                            ColorId = reader[3] != DBNull.Value ? int.Parse(reader[3].ToString()) : (int?)null
                         };
                         workList.Add(work);
                     }
-                    temp.Close();
+                    reader.Close();
                 }
                 db_con.Close();
 

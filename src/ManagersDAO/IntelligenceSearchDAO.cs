@@ -8,7 +8,7 @@ using System.Linq;
 namespace rPlanControl.dal.ManagersDAO
 {
     /// <summary>
-    /// Search helpers over jobs, workers and subcontractors; every query runs at ToList, so callers
+    /// Search helpers over works, workers and subcontractors; every query runs at ToList, so callers
     /// get materialised lists, never deferred queries.
     /// </summary>
     public class IntelligenceSearchDAO : BaseDAO

@@ -76,16 +76,16 @@ namespace rPlanControl.dal.ManagersDAO
                 // middle, as the whole value, at the end or at the start. For id 5: ",5," in
                 // "3,5,8", "5" alone, ",5" in "3,5", or "5," in "5,8,".
                 string SQL = $"SELECT * FROM syvinor.dayworkworker where Machines like '%,{Id},%' or Machines like '{Id}' or Machines like '%,{Id}' or Machines like '{Id},%' ; ";
-                var cmd = db.Database.GetDbConnection();
-                cmd.Open();
-                using (var command = cmd.CreateCommand())
+                var connection = db.Database.GetDbConnection();
+                connection.Open();
+                using (var command = connection.CreateCommand())
                 {
                     command.CommandText = SQL;
                     // Only whether any row exists matters; the reader's rows are never read.
                     exists = command.ExecuteReader().HasRows;
                 }
                 // Skipped if the query throws, leaving the shared connection open.
-                cmd.Close();
+                connection.Close();
                 return exists;
             }
             catch (Exception)

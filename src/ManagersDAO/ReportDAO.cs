@@ -89,10 +89,10 @@ namespace rPlanControl.dal.ManagersDAO
 
                 // Disposing the connection taken from db.Database also closes the one the context
                 // uses, so each method runs its own open, read, close cycle.
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -111,7 +111,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return report;
@@ -149,10 +149,10 @@ namespace rPlanControl.dal.ManagersDAO
                                             WHERE dww.WorkId={searchCriteria.WorkId.ToString()} AND dww.PlanDate BETWEEN '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}'
                                             GROUP BY dww.PlanDate, w.SubContractorId
                                             ORDER BY dww.PlanDate;";
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -249,7 +249,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
 
@@ -330,10 +330,10 @@ namespace rPlanControl.dal.ManagersDAO
                                             WHERE dww.WorkId={searchCriteria.WorkId.ToString()} AND dww.PlanDate BETWEEN '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}'
                                             GROUP BY dww.PlanDate, w.SubContractorId
                                             ORDER BY dww.PlanDate;";
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -401,7 +401,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
 
@@ -436,10 +436,10 @@ namespace rPlanControl.dal.ManagersDAO
                                             inner join worker w on ww.WorkerId=w.WorkerId
                                             where dww.workid={workId.ToString()} and plandate between '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}';";
                 var dwws = new List<KeyValuePair<int, int>>();
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = sql;
                         var d = mysqlCommand.ExecuteReader();
@@ -462,7 +462,7 @@ namespace rPlanControl.dal.ManagersDAO
                         d.Close();
                     }
 
-                    command.Close();
+                    connection.Close();
                 }
 
                 // Status must be persisted before the second query, because that query groups and
@@ -483,10 +483,10 @@ namespace rPlanControl.dal.ManagersDAO
                                             WHERE dww.WorkId={workId.ToString()} AND dww.PlanDate BETWEEN '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}'
                                             GROUP BY dww.PlanDate, w.SubContractorId, ww.Status, dww.Planned ORDER BY dww.PlanDate;";
 
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -621,7 +621,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return report;
@@ -659,10 +659,10 @@ namespace rPlanControl.dal.ManagersDAO
 
                 if (searchCriteria.WorkId>0)
                 {
-                    using (var command = db.Database.GetDbConnection())
+                    using (var connection = db.Database.GetDbConnection())
                     {
-                        command.Open();
-                        using (var mysqlCommand = command.CreateCommand())
+                        connection.Open();
+                        using (var mysqlCommand = connection.CreateCommand())
                         {
                             mysqlCommand.CommandText = sql;
                             var d = mysqlCommand.ExecuteReader();
@@ -680,7 +680,7 @@ namespace rPlanControl.dal.ManagersDAO
                             d.Close();
                         }
 
-                        command.Close();
+                        connection.Close();
                     }
                 }                
                 // The same query runs once per entry in WorkIds, and again above when WorkId is
@@ -690,10 +690,10 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     foreach (var workId1 in searchCriteria.WorkIds)
                     {
-                        using (var command = db.Database.GetDbConnection())
+                        using (var connection = db.Database.GetDbConnection())
                         {
-                            command.Open();
-                            using (var mysqlCommand = command.CreateCommand())
+                            connection.Open();
+                            using (var mysqlCommand = connection.CreateCommand())
                             {
                                 mysqlCommand.CommandText = sql;
                                 var d = mysqlCommand.ExecuteReader();
@@ -711,7 +711,7 @@ namespace rPlanControl.dal.ManagersDAO
                                 d.Close();
                             }
 
-                            command.Close();
+                            connection.Close();
                         }
                     }
 
@@ -747,10 +747,10 @@ namespace rPlanControl.dal.ManagersDAO
                                             WHERE dww.WorkId in ({ToSafeIdList(searchCriteria.WorkIdsWithCommas)}) AND dww.PlanDate BETWEEN '{fromDate.ToString("yyyy-MM-dd")}' AND '{toDate.ToString("yyyy-MM-dd")}'
                                             GROUP BY dww.WorkId,wk.DisplayName,ww.Status,dww.Planned ORDER BY dww.PlanDate;";
                 }
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -810,7 +810,7 @@ namespace rPlanControl.dal.ManagersDAO
                         result.Close();
                     }
 
-                    command.Close();
+                    connection.Close();
                 }
 
                 if (workersWithoutAuth.Count>0)
@@ -860,7 +860,7 @@ namespace rPlanControl.dal.ManagersDAO
                 {
                     searchCriteria.WorkIds = new int[] { searchCriteria.WorkId };                    
                 }
-                var dwws = new List<KeyValuePair<int, int>>();
+                var contractorWorks = new List<KeyValuePair<int, int>>();
                 var daysWithAssistance = new List<DayWorkWorker>();
                 
                 foreach (var workId in searchCriteria.WorkIds)
@@ -871,13 +871,13 @@ namespace rPlanControl.dal.ManagersDAO
                     {
                         daysWithAssistance.AddRange( workerDAO.GetDayWorkWorker(workId, day));
 
-                        var a11 = workDAO.GetContractorsForWorkDay(workId, day);
-                        foreach (var contractor in a11)
+                        var contractorIds = workDAO.GetContractorsForWorkDay(workId, day);
+                        foreach (var contractor in contractorIds)
                         {
                             // Each pair is (contractor id, work id). Distinct below removes
                             // repeats of the same pair that arise over several days, since
                             // KeyValuePair compares by value.
-                            dwws.Add(new KeyValuePair<int, int>(contractor , workId));
+                            contractorWorks.Add(new KeyValuePair<int, int>(contractor , workId));
                         }
                     }
 
@@ -886,7 +886,7 @@ namespace rPlanControl.dal.ManagersDAO
                 // DayWorkWorker instances by the type's own equality, so rows that are separate
                 // objects stay separate.
                 daysWithAssistance = daysWithAssistance.Where(w=>w.AssistStatus.HasValue && w.AssistStatus.Value).Distinct().ToList();
-                foreach (var contractorWork in dwws.Distinct())
+                foreach (var contractorWork in contractorWorks.Distinct())
                 {
                     foreach (var item in workerDAO.GetWorkersBySubContractorAndWorkId(contractorWork.Key, contractorWork.Value).Where(m => m.WorkId.HasValue && m.WorkId.Value == contractorWork.Value))
                     {
@@ -982,7 +982,7 @@ namespace rPlanControl.dal.ManagersDAO
                 DateTime startDate = Convert.ToDateTime(st);
                 DateTime endDate = Convert.ToDateTime(end);
                 List<DateTime> datesList = new List<DateTime>();
-                List<KeyValuePair<string, string>> someList = null;
+                List<KeyValuePair<string, string>> dayCells = null;
                 Dictionary<int, ReportWorkerModel> WorkerByPlanDate = new Dictionary<int, ReportWorkerModel>();
                 string mysqlSelect = $@"select * from dayworkworker dww
                                                inner join workworker ww on dww.workworkerid = ww.workworkerid
@@ -991,10 +991,10 @@ namespace rPlanControl.dal.ManagersDAO
                                                where plandate between @st and @end && Planned && w.SubContractorId={id}
                                                order by ww.WorkerId, PlanDate;";
 
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         AddParameter(mysqlCommand, "@st", st);
@@ -1016,18 +1016,18 @@ namespace rPlanControl.dal.ManagersDAO
                                 // Every worker gets a cell for each day in the range, empty by
                                 // default, so all rows have the same columns. For example, 01/03
                                 // to 03/03 gives three cells.
-                                someList = new List<KeyValuePair<string, string>>();
+                                dayCells = new List<KeyValuePair<string, string>>();
                                 for (var sd = startDate; sd <= endDate; sd = sd.AddDays(1))
                                 {
                                     string pd = sd.ToString("dd/MM/yyyy");
-                                    someList.Add(new KeyValuePair<string, string>(pd, ""));
+                                    dayCells.Add(new KeyValuePair<string, string>(pd, ""));
                                 }
 
                                 var newDic = new ReportWorkerModel()
                                 {
                                     ContractorType = 1,
                                     WorkerName = WorkerName,
-                                    KVPList = someList,
+                                    KVPList = dayCells,
                                 };
                                 WorkerByPlanDate.Add(WorkerId, newDic);
                             }
@@ -1056,7 +1056,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return WorkerByPlanDate;
@@ -1081,7 +1081,7 @@ namespace rPlanControl.dal.ManagersDAO
                 DateTime startDate = Convert.ToDateTime(st);
                 DateTime endDate = Convert.ToDateTime(end);
                 List<DateTime> datesList = new List<DateTime>();
-                List<KeyValuePair<string, string>> someList = null;
+                List<KeyValuePair<string, string>> dayCells = null;
                 Dictionary<int, ReportWorkerModel> WorkerByPlanDate = new Dictionary<int, ReportWorkerModel>();
                 string mysqlSelect = $@"select dwc.ContractorId, dwc.PlanDate, w.Abbreviation AS Abbr, s.Abbreviation from dayworkcontractor dwc
                                                inner join subcontractor s on dwc.ContractorId = s.SubContractorId                                           
@@ -1089,10 +1089,10 @@ namespace rPlanControl.dal.ManagersDAO
                                                where plandate between @st and @end && dwc.ContractorId <> {id}
                                                order by s.SubContractorId, PlanDate;";
 
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         AddParameter(mysqlCommand, "@st", st);
@@ -1107,27 +1107,26 @@ namespace rPlanControl.dal.ManagersDAO
                             int SubContractorId = int.Parse(result["ContractorId"].ToString());
                             string plandate = Convert.ToDateTime(result["PlanDate"].ToString()).ToString("dd/MM/yyyy");
                             // Abbr (the work abbreviation) fills the cells, while Abbreviation
-                            // (the subcontractor's) names the row; the C# variable names swap
-                            // these.
-                            string abbreviation = result["Abbr"].ToString();
-                            string Abbr = result["Abbreviation"].ToString();
+                            // (the subcontractor's) names the row.
+                            string workAbbreviation = result["Abbr"].ToString();
+                            string contractorAbbreviation = result["Abbreviation"].ToString();
 
                             // si nunca he accedido a la key del diccionario, crea una nueva
                             // para el diccionario que no está en la lista al inicio
                             if (WorkerByPlanDate.GetValueOrDefault(SubContractorId) == null)
                             {
-                                someList = new List<KeyValuePair<string, string>>();
+                                dayCells = new List<KeyValuePair<string, string>>();
                                 for (var sd = startDate; sd <= endDate; sd = sd.AddDays(1))
                                 {
                                     string pd = sd.ToString("dd/MM/yyyy");
-                                    someList.Add(new KeyValuePair<string, string>(pd, ""));
+                                    dayCells.Add(new KeyValuePair<string, string>(pd, ""));
                                 }
 
                                 var newDic = new ReportWorkerModel()
                                 {
                                     ContractorType = 0,
-                                    WorkerName = Abbr,
-                                    KVPList = someList,
+                                    WorkerName = contractorAbbreviation,
+                                    KVPList = dayCells,
                                 };
                                 WorkerByPlanDate.Add(SubContractorId, newDic);
                             }
@@ -1141,9 +1140,9 @@ namespace rPlanControl.dal.ManagersDAO
                                 string tmp = last.KVPList.Find(n => n.Key.Equals(plandate)).Value; ;
                                 if (!string.IsNullOrEmpty(tmp))
                                 {
-                                    tmp = tmp + "/" + abbreviation;
+                                    tmp = tmp + "/" + workAbbreviation;
                                 }
-                                else tmp = abbreviation;
+                                else tmp = workAbbreviation;
 
                                 last.KVPList[indexOfDate] = new KeyValuePair<string, string>(plandate, tmp);
 
@@ -1152,7 +1151,7 @@ namespace rPlanControl.dal.ManagersDAO
                         }
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return WorkerByPlanDate;
@@ -1195,10 +1194,10 @@ namespace rPlanControl.dal.ManagersDAO
                 // With WorkId 0 or less and either date missing, there are no conditions and every
                 // entry is read.
                 mysqlSelect = "SELECT a.Id, a.ContractorId, a.AuthorizedToPay, a.Date, a.LastChangedBy, a.WorkId, a.WorkerId, c.Name FROM authpaylog a join subcontractor c on a.ContractorId = c.subContractorId WHERE " + (conditions != "" ? conditions : "TRUE") + " order by a.Date desc";
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -1286,10 +1285,10 @@ namespace rPlanControl.dal.ManagersDAO
                                                inner join worker w on ww.WorkerId = w.WorkerId
                                                where plandate = '{finalDate}' and AssistStatus = 1 and w.SubContractorId={contractorId} and dww.WorkId={workId}; ";
 
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -1312,7 +1311,7 @@ namespace rPlanControl.dal.ManagersDAO
 
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return workersList;
@@ -1346,10 +1345,10 @@ namespace rPlanControl.dal.ManagersDAO
                                                inner join worker w on ww.WorkerId = w.WorkerId
                                                where plandate = '{finalDate}' and w.SubContractorId={contractorId} and dww.WorkId={workId} and dww.WorkerNote IS NOT NULL ; ";
 
-                using (var command = db.Database.GetDbConnection())
+                using (var connection = db.Database.GetDbConnection())
                 {
-                    command.Open();
-                    using (var mysqlCommand = command.CreateCommand())
+                    connection.Open();
+                    using (var mysqlCommand = connection.CreateCommand())
                     {
                         mysqlCommand.CommandText = mysqlSelect;
                         var result = mysqlCommand.ExecuteReader();
@@ -1371,7 +1370,7 @@ namespace rPlanControl.dal.ManagersDAO
 
                         result.Close();
                     }
-                    command.Close();
+                    connection.Close();
                 }
 
                 return workersList;
@@ -1406,10 +1405,10 @@ namespace rPlanControl.dal.ManagersDAO
 
             var finalTable = new Dictionary<string, Dictionary<string, Dictionary<string, List<string>>>>();
 
-            using (var command = db.Database.GetDbConnection())
+            using (var connection = db.Database.GetDbConnection())
             {
-                command.Open();
-                using (var mysqlCommand = command.CreateCommand())
+                connection.Open();
+                using (var mysqlCommand = connection.CreateCommand())
                 {
                     mysqlCommand.CommandText = mysqlSelect;
                     var result = mysqlCommand.ExecuteReader();
@@ -1427,53 +1426,53 @@ namespace rPlanControl.dal.ManagersDAO
 
 
                         // get values
-                        Dictionary<string, List<string>> xd2;
-                        List<string> xd3;
+                        Dictionary<string, List<string>> subcontractorNotes;
+                        List<string> notes;
                         // Notes are nested by plan date, then work, then subcontractor. Each leaf
                         // list keeps the notes in the order of the query's ORDER BY.
-                        if (finalTable.TryGetValue(planDate, out var xd1))
+                        if (finalTable.TryGetValue(planDate, out var workNotes))
                         {
-                            if (xd1.TryGetValue(work, out xd2))
+                            if (workNotes.TryGetValue(work, out subcontractorNotes))
                             {
-                                if (xd2.TryGetValue(sub, out xd3))
+                                if (subcontractorNotes.TryGetValue(sub, out notes))
                                 {
-                                    xd3.Add(note);
+                                    notes.Add(note);
                                 }
                                 else
                                 {
-                                    xd3 = new List<string>();
-                                    xd3.Add(note);
+                                    notes = new List<string>();
+                                    notes.Add(note);
                                 }
                                 
                             }
                             else
                             {
-                                xd2 = new Dictionary<string, List<string>>();
-                                xd3 = new List<string>();
-                                xd3.Add(note);
+                                subcontractorNotes = new Dictionary<string, List<string>>();
+                                notes = new List<string>();
+                                notes.Add(note);
                             }
                         }
                         else
                         {
-                            xd1 = new Dictionary<string, Dictionary<string, List<string>>>();
-                            xd2 = new Dictionary<string, List<string>>();
-                            xd3 = new List<string>();
-                            xd3.Add(note);
+                            workNotes = new Dictionary<string, Dictionary<string, List<string>>>();
+                            subcontractorNotes = new Dictionary<string, List<string>>();
+                            notes = new List<string>();
+                            notes.Add(note);
                         }
                         
                         // The three levels are written back on every row, so a list or dictionary
                         // created in any branch above is attached to its parent. Reassigning an
                         // existing entry to the same object does no harm.
-                        xd2[sub] = xd3;
-                        xd1[work] = xd2;
-                        finalTable[planDate] = xd1;
+                        subcontractorNotes[sub] = notes;
+                        workNotes[work] = subcontractorNotes;
+                        finalTable[planDate] = workNotes;
 
                     }
 
                     result.Close();
                 }
 
-                command.Close();
+                connection.Close();
             }
 
             return finalTable;

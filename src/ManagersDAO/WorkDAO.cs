@@ -1210,12 +1210,12 @@ namespace rPlanControl.dal.ManagersDAO
                     var res = command.ExecuteReader();
                     while (res.Read())
                     {
-                        SubContractor work = new SubContractor()
+                        SubContractor contractor = new SubContractor()
                         {
                             SubContractorId = Convert.ToInt32(res["ContractorId"].ToString()),
                             Name = res["Abbreviation"].ToString()
                         };
-                        result.Add(work);
+                        result.Add(contractor);
                     }
                     res.Close();
                 }

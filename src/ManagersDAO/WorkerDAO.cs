@@ -299,7 +299,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                var Worker = new List<WorkerFilterVM>();
+                var workers = new List<WorkerFilterVM>();
                 var sql = "SELECT WorkWorker.WorkWorkerId,WorkWorker.WorkId, WorkWorker.WorkerId, Worker.Names, Worker.Surnames, Worker.DNINumber, Worker.FrontPhotoName ,WorkWorker.Status FROM WorkWorker INNER JOIN Worker ON WorkWorker.WorkerId = Worker.WorkerId where WorkId = " + WorkId + " and SubContractorId = " + Sub;
 
                 // Disposing this connection closes the connection the context itself uses.
@@ -332,11 +332,11 @@ namespace rPlanControl.dal.ManagersDAO
                                 DNIPhotos = OrdDNIPhotos,
                                 Status = Status
                             };
-                            Worker.Add(workerVM);
+                            workers.Add(workerVM);
                         }
                     }
                 }
-                return Worker;
+                return workers;
 
             }
             catch (Exception ex)
