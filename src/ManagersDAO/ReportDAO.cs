@@ -71,7 +71,6 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                int workId = searchCriteria.WorkId;
 
                 var report = new List<AttendanceReportViewModel>();
                 var item = new AttendanceReportViewModel();
@@ -131,9 +130,7 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                var days = new Dictionary<string, string>();
-                days = GetNotes(searchCriteria.WorkId);
-                int workId = searchCriteria.WorkId;
+                var days = GetNotes(searchCriteria.WorkId);
 
                 var workersList = new List<WorkersAssistanceModelForList>();
                 Dictionary<string, WorkersAssistanceReportViewModel> report = new Dictionary<string, WorkersAssistanceReportViewModel>();
@@ -160,7 +157,6 @@ namespace rPlanControl.dal.ManagersDAO
 
                         while (result.Read())
                         {
-                            string plannDate = result["PlanDate"].ToString();
                             // Dates are keyed as dd/MM/yyyy to match the keys produced by
                             // GetNotes, so notes attach to the right day.
                             string plandate = Convert.ToDateTime(result["PlanDate"].ToString()).ToString("dd/MM/yyyy");
@@ -168,10 +164,6 @@ namespace rPlanControl.dal.ManagersDAO
                             int pL = int.Parse(result["Assisted"].ToString());
                             int pN = int.Parse(result["AssistCount"].ToString());
                             int total = int.Parse(result["T"].ToString());
-                            var itemForList = new WorkersAssistanceModelForList(Configuration);
-                            itemForList.PlanDate = result["PlanDate"].ToString();
-                            itemForList.SubContractorId = cid;
-                            itemForList.WorkId = searchCriteria.WorkId;
 
                             // The working list holds one entry per subcontractor and date. The
                             // report's per-date lists reference these same objects, so changes to
@@ -313,10 +305,8 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                var days = new Dictionary<string, string>();
-                days = GetNotes(searchCriteria.WorkId);
+                var days = GetNotes(searchCriteria.WorkId);
 
-                int workId = searchCriteria.WorkId;
 
                 var workersList = new List<WorkersAssistanceModelForList>();
                 Dictionary<string, NoteReportModelForList> report = new Dictionary<string, NoteReportModelForList>();
@@ -341,14 +331,9 @@ namespace rPlanControl.dal.ManagersDAO
 
                         while (result.Read())
                         {
-                            string plannDate = result["PlanDate"].ToString();
                             string plandate = Convert.ToDateTime(result["PlanDate"].ToString()).ToString("dd/MM/yyyy");
                             int cid = int.Parse(result["SubContractorId"].ToString());
                             int total = int.Parse(result["T"].ToString());
-                            var itemForList = new WorkersAssistanceModelForList(Configuration);
-                            itemForList.PlanDate = result["PlanDate"].ToString();
-                            itemForList.SubContractorId = cid;
-                            itemForList.WorkId = searchCriteria.WorkId;
 
                             var itemForListLocal = workersList.Find(m => m.SubContractorId == cid && m.PlanDate == plandate);
                             if (itemForListLocal == null)
@@ -384,8 +369,6 @@ namespace rPlanControl.dal.ManagersDAO
                                 workersByContractor.Add(itemForListLocal);
                                 var item = new NoteReportModelForList();
                                 item.WorkersCountByContractors = workersByContractor;
-                                int totalPlanned = itemForListLocal.PlannedWorkers;
-                                int totalNonPlanned = itemForListLocal.NonPlannedWorkers;
 
                                 // A date without a note is never added, so a later row for the
                                 // same date takes this branch again and is again skipped.
@@ -497,9 +480,6 @@ namespace rPlanControl.dal.ManagersDAO
                             string plandate = Convert.ToDateTime(result["PlanDate"].ToString()).ToString("dd/MM/yyyy");
                             int cid = int.Parse(result["SubContractorId"].ToString());
 
-                            var itemForList = new WorkersAuthorizationModelForList();
-                            itemForList.PlanDate = result["PlanDate"].ToString();
-                            itemForList.SubContractorId = cid;
 
                             var itemForListLocal = workersWithoutAuth.Find(m => m.SubContractorId == cid && m.PlanDate == plandate);
                             var status = int.Parse(result["Status"].ToString());
@@ -981,7 +961,6 @@ namespace rPlanControl.dal.ManagersDAO
             {
                 DateTime startDate = Convert.ToDateTime(st);
                 DateTime endDate = Convert.ToDateTime(end);
-                List<DateTime> datesList = new List<DateTime>();
                 List<KeyValuePair<string, string>> dayCells = null;
                 Dictionary<int, ReportWorkerModel> WorkerByPlanDate = new Dictionary<int, ReportWorkerModel>();
                 string mysqlSelect = $@"select * from dayworkworker dww
@@ -1003,7 +982,6 @@ namespace rPlanControl.dal.ManagersDAO
 
                         while (result.Read())
                         {
-                            int cid = int.Parse(result["SubContractorId"].ToString());
                             int WorkerId = int.Parse(result["WorkerId"].ToString());
                             string plandate = Convert.ToDateTime(result["PlanDate"].ToString()).ToString("dd/MM/yyyy");
                             string abbreviation = result["Abbreviation"].ToString();
@@ -1080,7 +1058,6 @@ namespace rPlanControl.dal.ManagersDAO
             {
                 DateTime startDate = Convert.ToDateTime(st);
                 DateTime endDate = Convert.ToDateTime(end);
-                List<DateTime> datesList = new List<DateTime>();
                 List<KeyValuePair<string, string>> dayCells = null;
                 Dictionary<int, ReportWorkerModel> WorkerByPlanDate = new Dictionary<int, ReportWorkerModel>();
                 string mysqlSelect = $@"select dwc.ContractorId, dwc.PlanDate, w.Abbreviation AS Abbr, s.Abbreviation from dayworkcontractor dwc
@@ -1101,7 +1078,6 @@ namespace rPlanControl.dal.ManagersDAO
 
                         while (result.Read())
                         {
-                            int cid = int.Parse(result["ContractorId"].ToString());
                             // The contractor id is used as the row key, and the row label is the
                             // subcontractor's abbreviation.
                             int SubContractorId = int.Parse(result["ContractorId"].ToString());
@@ -1220,7 +1196,6 @@ namespace rPlanControl.dal.ManagersDAO
                                    continue;
 
                                 contractorIds.Add(result[1].ToString());
-                                int contractorId = Int32.Parse(result[1].ToString());
                                 item = new ContractorAuthPayModel
                                 {
                                     Id = Int32.Parse(result[0].ToString()),

@@ -444,7 +444,6 @@ namespace rPlanControl.dal.ManagersDAO
             {
                 if (onlyHavePlan)
                 {
-                    var contractorWorks = db.DayWorkContractor;
                     return db.DayPlan.Include(m => m.Work).OrderByDescending(m => m.WorkId).ToList();
                 }
                 else
@@ -464,7 +463,6 @@ namespace rPlanControl.dal.ManagersDAO
             {
                 if (onlyHavePlan)
                 {
-                    var contractorWorks = db.DayWorkContractor;
                     return db.Plan.Include(m => m.Work).OrderByDescending(m => m.WorkId).ToList();
                 }
                 else

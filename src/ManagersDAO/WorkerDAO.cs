@@ -148,9 +148,8 @@ namespace rPlanControl.dal.ManagersDAO
                 db.SaveChanges();
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var err = e.Message;
                 return false;
             }
         }
@@ -221,9 +220,8 @@ namespace rPlanControl.dal.ManagersDAO
                 }
                 return true;
             }
-            catch (Exception w)
+            catch (Exception)
             {
-                var err = w.Message;
                 return false;
             }
         }
@@ -471,7 +469,6 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                var WorkersSub = new List<Worker>();
                 // The values passed after the SQL text are sent as parameters by FromSqlRaw.
                 return db.Worker.FromSqlRaw("SELECT * FROM Worker WHERE WorkerId NOT IN (SELECT WorkerId FROM WorkWorker WHERE WorkId={0}) AND SubContractorId={1}", WorkId, ContractorId).ToList();
             }
@@ -741,7 +738,6 @@ namespace rPlanControl.dal.ManagersDAO
         {
             try
             {
-                var lista = new List<Worker>();
                 return db.Worker.FromSqlRaw("SELECT * FROM Worker WHERE DNINumber={0}", nif).ToList();
             }
             catch (Exception ex)
@@ -1011,8 +1007,7 @@ namespace rPlanControl.dal.ManagersDAO
 
         public List<Worker> GetAllWorkers()
         {
-            var sub = db.Worker.ToList();
-            return sub;
+            return db.Worker.ToList();
         }
 
         /// <summary>
